@@ -1,0 +1,92 @@
+using System;
+using System.Security.Cryptography;
+using System.Text;
+
+// --------------------------------------------------------------------- 
+// CryptTool.cs 
+// --------------------------------------------------------------------- 
+
+namespace SharpLogger
+{
+    /// <summary>
+    /// Encrypts and decrypts log text with TripleDES.
+    /// </summary>
+    public static class CryptTool
+    {
+        public static string Decrypt(string strEncrypted, string strKey)
+        {
+            try
+            {
+                Byte[] inputByteArray;
+                var TPDES = new TripleDESCryptoServiceProvider();
+                var hashMD5 = new MD5CryptoServiceProvider();
+                string key = strKey;
+                byte[] keyArray = hashMD5.ComputeHash(Encoding.ASCII.GetBytes(key));
+                TPDES.Key = keyArray;
+                TPDES.Mode = CipherMode.ECB;
+                inputByteArray = Convert.FromBase64String(strEncrypted);
+
+                string DecryptedVal =
+                    Encoding.Unicode.GetString(
+                        TPDES.CreateDecryptor().TransformFinalBlock(inputByteArray, 0, inputByteArray.Length));
+                return DecryptedVal;
+            }
+            catch (Exception e)
+            {
+                Log.Error("-NotEncrypted-Error in Encrypt. Exception:" + e.ToString());
+                return "Wrong Input in Decrypt. " + e.Message;
+            }
+        }
+
+        public static string Encrypt(string strToEncrypt, string strKey)
+        {
+            if (strToEncrypt == null) return "";
+
+            string encryptedRes = "";
+            int startPos = 0;
+            try
+            {
+                string curStrInput;
+                if (startPos + BlockLength + 50 >= strToEncrypt.Length)
+                    curStrInput = strToEncrypt.Substring(startPos);
+                else
+                {
+                    curStrInput = strToEncrypt.Substring(startPos, BlockLength + 50);
+                    curStrInput += "......"; // add tag for the overaged log message...
+                }
+
+                encryptedRes += EncryptBlock(curStrInput, strKey);
+            }
+            catch (Exception e)
+            {
+                Log.Error("-NotEncrypted-Error in Encrypt. Exception:" + e.ToString());
+            }
+            return encryptedRes;
+        }
+
+        public static string EncryptBlock(string strToEncrypt, string strKey)
+        {
+            try
+            {
+                var TPDES = new TripleDESCryptoServiceProvider();
+                var hashMD5 = new MD5CryptoServiceProvider();
+                string key = strKey;
+                byte[] TPDESKey = hashMD5.ComputeHash(Encoding.ASCII.GetBytes(key));
+                TPDES.Key = TPDESKey;
+                TPDES.Mode = CipherMode.ECB;
+                byte[] myEncryptedArray = Encoding.Unicode.GetBytes(strToEncrypt);
+                return Convert.ToBase64String(TPDES.CreateEncryptor().TransformFinalBlock(myEncryptedArray, 0,
+                    myEncryptedArray.Length));
+            }
+            catch (Exception e)
+            {
+                Log.Error("-NotEncrypted-Error in EncryptBlock. Exception:" + e.ToString());
+                return "Wrong Input passed to EncryptBlock. The input is: " + strToEncrypt + " and the ec is " +
+                       e.Message;
+            }
+        }
+
+
+        public static int BlockLength = 256;
+    }
+}

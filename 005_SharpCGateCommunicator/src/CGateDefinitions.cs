@@ -1,0 +1,52 @@
+namespace SharpCGateCommunicator
+{
+    public delegate void AsyncRspCallBack(CGateRspResult Result);
+
+    public delegate void OneLineRspCallBack(string statusValue);
+
+    public delegate void ResetTimeoutCallBack();
+
+    public delegate void RspCallBack();
+
+    public enum CGateCmdSyncType
+    {
+        Sync = 0,
+        ASync = 1,
+    }
+
+    public interface ICGateCommand
+    {
+        string ErrorString { get; }
+        ushort RetryTimes { get; set; }
+        bool SyncExecute();
+        bool ASyncExecute();
+    }
+
+    /// <summary>
+    /// Timeout and InvalidRsp are kept apart from Failed so callers can tell a missing or
+    /// unreadable reply from an error reply.
+    /// </summary>
+    public enum ResultStatus
+    {
+        Succ = 0,
+        Failed = 1,
+        InvalidRsp = 2,
+        Timeout = 3,
+    }
+
+    public enum RspStatus
+    {
+        WaitForRsp = 0,
+        RspReady = 1,
+        Timeout = 2,
+    }
+
+    /// <summary>
+    /// These errors are reported separately from per-command results.
+    /// </summary>
+    public enum UnrecoverableConnectionErrorType
+    {
+        SocketUnrecoverableError = 0,
+        NoRspFromCGate = 1,
+    }
+}
