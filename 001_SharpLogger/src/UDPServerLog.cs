@@ -5,6 +5,8 @@ using log4net.Core;
 using log4net.Appender;
 using log4net.Repository.Hierarchy;
 
+[assembly: log4net.Config.XmlConfigurator(Watch = true)]
+
 namespace SharpLogger
 {
     /// <summary>

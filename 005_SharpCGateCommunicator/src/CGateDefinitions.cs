@@ -49,4 +49,25 @@ namespace SharpCGateCommunicator
         SocketUnrecoverableError = 0,
         NoRspFromCGate = 1,
     }
+
+    public enum RspCodeEnum
+    {
+        InvalidRsp = -1,
+        ParameterOnReturnedWithDataItemIncorrect = 102,
+        OK = 200,
+        ParameterIsDisplayed = 300,
+        ParameterIsObtained = 315,
+        DBXmlReturned = 344,
+        DBContentsXML = 347,
+        ParameterValueNotSet = 462,
+    }
+
+    public static class ResultCodes
+    {
+        public const int UndefinedCode = -1;
+        public const int Code121 = 121;
+        public const int Code122 = 122;
+        public const int Code200 = 200;
+        public const int Code301 = 301;
+    }
 }
