@@ -145,7 +145,7 @@ namespace SharpCGateCommunicator
             {
                 try
                 {
-                    rawStr = rawStr.Substring(lastIndex + 2);
+                    rawStr = rawStr.Substring(lastIndex + seperator.Length);
                 }
                 catch (Exception)
                 {
