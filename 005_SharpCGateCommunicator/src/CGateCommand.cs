@@ -188,7 +188,7 @@ namespace SharpCGateCommunicator
                 return null;
             }
             string[] lines = Rsp.RspString.Split(
-                new[] { Environment.NewLine, "\n" }, StringSplitOptions.None);
+                new[] { "\r\n", "\n" }, StringSplitOptions.None);
             if (lines == null || lines.Count() == 0)
             {
                 return null;
