@@ -261,6 +261,7 @@ namespace TKLogService
             // LogService
             // 
             this.ServiceName = "TKLogService";
+            this.CanPauseAndContinue = true;
             ((System.ComponentModel.ISupportInitialize)(this.eventLog1)).EndInit();
 
         }
