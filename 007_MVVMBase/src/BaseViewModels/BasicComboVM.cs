@@ -120,7 +120,7 @@ namespace MVVMBase.BaseViewModels
         }
 
         /// <param name="item">將欲找的項目的轉換字串</param>
-        public void Select(string item)
+        public virtual void Select(string item)
         {
             if (DataList == null) return;
             // Name is compared with ordinal string equality. No match leaves the selection
