@@ -1133,7 +1133,7 @@ namespace SharpContainer
                     //check to see if there are major issues with this fw build
                     if (major != 99 && minor != 99 && sub != 99) //have to have a valid fw version to do this check...
                     {
-                        var buildinVer = EDLTFwUpdate.BuildInFwVer;
+                        var buildinVer = ALRELORFwUpdate.BuildInFwVer;
 
                         if (NewerBuildInFw(buildinVer, major, minor, sub))
                         {
