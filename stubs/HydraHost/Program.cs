@@ -1,12 +1,15 @@
 // Stand-in for the Hydra host (the Delphi Toolkit) of 002_HydraWPFPlugins: connects to C-Gate,
-// creates the ArcDimmer plug-in and its managed wrapper as the Hydra framework does, gives it the
+// loads the plug-in module (its module controller), creates the ArcDimmer plug-in (or, with
+// --example, the example plug-in) and its managed wrapper as the Hydra framework does, gives it the
 // host object, calls OnCreateUnitDialog through the wrapper and shows the plug-in in a window.
 // WPF runs only on Windows, so this program does too.
 using System;
+using System.Linq;
 using System.Windows.Forms;
 using CBusLogicModel;
 using HydraWPFPlugins;
 using RemObjects.Hydra;
+using RemObjects.Hydra.WPF;
 using RemObjects.Hydra.WPF.Internal;
 
 namespace HydraHost
@@ -15,7 +18,7 @@ namespace HydraHost
     {
         private const string Usage =
             "HydraHost [--cgate HOST] [--port N] [--plain] [--project NAME] [--network N] [--unit N] [--channels 3|6|12]\n" +
-            "          [--database] [--readonly] [--serial S] [--catalog C]";
+            "          [--database] [--readonly] [--serial S] [--catalog C] [--example]";
 
         [STAThread]
         public static int Main(string[] args)
@@ -23,7 +26,7 @@ namespace HydraHost
             string cgateHost = "127.0.0.1", project = "HOME", network = "254", unit = "22", channels = "12";
             string serial = string.Empty, catalog = string.Empty;
             int port = 0;
-            bool plain = false, databaseUnit = false, readOnly = false;
+            bool plain = false, databaseUnit = false, readOnly = false, example = false;
             for (int i = 0; i < args.Length; i++)
             {
                 bool hasValue = i + 1 < args.Length;
@@ -40,6 +43,7 @@ namespace HydraHost
                     case "--readonly": readOnly = true; break;
                     case "--serial": if (hasValue) serial = args[++i]; break;
                     case "--catalog": if (hasValue) catalog = args[++i]; break;
+                    case "--example": example = true; break;
                     default:
                         Console.WriteLine(Usage);
                         return 1;
@@ -56,10 +60,15 @@ namespace HydraHost
             var form = new Form { Text = caption, Width = 800, Height = 600 };
             var notifications = new ProjectXMLChangePlugin();
 
-            // The Hydra framework creates the plug-in and the wrapper its attribute names
-            var plugin = new ArcDimVisualPlugin();
+            // The Hydra framework loads the module through its controller, then creates the
+            // plug-in and the wrapper its attribute names
+            var module = typeof(ArcDimVisualPlugin).Assembly;
+            var controller = (ModuleController)Activator.CreateInstance(
+                module.GetTypes().First(t => t.IsDefined(typeof(ModuleControllerAttribute), false)));
+            var pluginType = example ? typeof(HydraExampleVisualPlugin) : typeof(ArcDimVisualPlugin);
+            var plugin = (VisualPlugin)Activator.CreateInstance(pluginType);
             var wrapperAttribute = (NeedsManagedWrapperAttribute)Attribute.GetCustomAttribute(
-                typeof(ArcDimVisualPlugin), typeof(NeedsManagedWrapperAttribute));
+                pluginType, typeof(NeedsManagedWrapperAttribute));
             var wrapper = (VisualPluginWrapper)Activator.CreateInstance(wrapperAttribute.WrapperType);
             wrapper.PluginInstance = plugin;
             var visualControl = (IVisualControl)wrapper;
@@ -74,6 +83,7 @@ namespace HydraHost
             form.FormClosing += (s, e) => e.Cancel = !visualControl.OnCloseUnitDialog();
             Application.Run(form);
 
+            controller.Dispose();
             notifications.ShutDownLog();
             return 0;
         }
