@@ -454,7 +454,9 @@ namespace SharpCGateCommunicator
             {
                 try
                 {
-                    sslStream.BeginWrite(byteData, 0, byteData.Length, SendCallback, tcpClient);
+                    // Written synchronously: Mono's SslStream queues BeginWrite behind the pending BeginRead.
+                    sslStream.Write(byteData, 0, byteData.Length);
+                    sem.Release();
 
                     sslStream.Flush();
                 }
