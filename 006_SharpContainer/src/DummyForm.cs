@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Forms;
 
 namespace SharpContainer
@@ -11,6 +12,17 @@ namespace SharpContainer
         public DummyForm()
         {
             StartPosition = FormStartPosition.CenterParent;
+        }
+
+        /// <summary>
+        /// Mono disables every other form of the thread when a dialog opens, the unit form inside
+        /// this one included; it is enabled again once this dialog shows.
+        /// </summary>
+        protected override void OnShown(EventArgs e)
+        {
+            base.OnShown(e);
+            foreach (Control control in Controls)
+                control.Enabled = true;
         }
     }
 }

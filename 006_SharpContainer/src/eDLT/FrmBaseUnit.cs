@@ -481,77 +481,105 @@ namespace eDLT
             if (row != null)
                 row.Cells[1].Value = value;
         }
-
         /// <summary>
-        /// The C-Bus object the selected parameter holds ("application/group[/level]"), or null.
+        /// The C-Bus object the selected parameter holds, as [application, group, level] (parts it
+        /// does not name are empty), and which part it holds: 0 for the parameter Application,
+        /// 1 for a ...GroupAddress (a group of that application), 2 for a ...LevelAddress (a level
+        /// of the group its ...GroupAddress namesake holds). Null when it holds none.
         /// </summary>
-        private string[] SelectedObject()
+        private string[] SelectedObject(out int part)
         {
+            part = -1;
             if (grid.CurrentRow == null) return null;
-            var parts = Convert.ToString(grid.CurrentRow.Cells[1].Value).Split('/');
-            int number;
-            if (parts.Length < 2 || parts.Length > 3 || parts.Any(p => !int.TryParse(p, out number)))
-                return null;
-            return parts;
+            var name = ((PPAttribute)grid.CurrentRow.Tag).Name;
+            var value = Convert.ToString(grid.CurrentRow.Cells[1].Value);
+            if (name == "Application")
+            {
+                part = 0;
+                return new[] { value, string.Empty, string.Empty };
+            }
+
+            var application = ParameterValue("Application");
+            if (application == null) return null;
+            if (name.EndsWith("GroupAddress", StringComparison.Ordinal))
+            {
+                part = 1;
+                return new[] { application, value, string.Empty };
+            }
+            if (name.EndsWith("LevelAddress", StringComparison.Ordinal))
+            {
+                part = 2;
+                var group = ParameterValue(name.Substring(0, name.Length - "LevelAddress".Length) + "GroupAddress");
+                return group == null ? null : new[] { application, group, value };
+            }
+            return null;
+        }
+
+        private string ParameterValue(string name)
+        {
+            var row = grid.Rows.Cast<DataGridViewRow>().FirstOrDefault(r => ((PPAttribute)r.Tag).Name == name);
+            return row == null ? null : Convert.ToString(row.Cells[1].Value);
         }
 
         private void ObjectMenuOnOpening(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            var selected = SelectedObject();
-            if (selected == null)
+            int part;
+            if (SelectedObject(out part) == null)
             {
                 e.Cancel = true;
                 return;
             }
-            // Add Application, Add Group and Add Level change the value; Edit Level needs a level.
-            objectMenu.Items[0].Enabled = !readOnlyMode;
-            objectMenu.Items[2].Enabled = !readOnlyMode;
-            objectMenu.Items[4].Enabled = !readOnlyMode;
-            objectMenu.Items[5].Enabled = selected.Length == 3;
+            // Add changes the parameter, so only for the object it holds; Edit also for the
+            // objects above it; the dynamic labels are a group's.
+            objectMenu.Items[0].Enabled = part == 0 && !readOnlyMode;
+            objectMenu.Items[2].Enabled = part == 1 && !readOnlyMode;
+            objectMenu.Items[3].Enabled = part >= 1;
+            objectMenu.Items[4].Enabled = part == 2 && !readOnlyMode;
+            objectMenu.Items[5].Enabled = part == 2;
+            for (var i = 6; i < 9; i++)
+                objectMenu.Items[i].Enabled = part >= 1;
         }
 
         // Asks the host to add an application (part 0), group (1) or level (2); the parameter then holds the new one.
         private void AddObject(int part)
         {
-            var selected = SelectedObject();
-            if (selected == null) return;
+            int held;
+            var selected = SelectedObject(out held);
+            if (selected == null || held != part || readOnlyMode) return;
             string added;
             if (part == 0)
                 added = network.RequestAddApplication(selected[0]);
             else if (part == 1)
                 added = network.RequestAddGroup(selected[0], selected[1]);
             else
-                added = network.RequestAddLevel(selected[0], selected[1], selected.Length > 2 ? selected[2] : string.Empty);
-            if (string.IsNullOrEmpty(added)) return;
-
-            var parts = selected.Take(part).ToList();
-            parts.Add(added);
-            if (part == 0) parts.Add(selected[1]);
-            grid.CurrentRow.Cells[1].Value = string.Join("/", parts);
+                added = network.RequestAddLevel(selected[0], selected[1], selected[2]);
+            if (!string.IsNullOrEmpty(added))
+                grid.CurrentRow.Cells[1].Value = added;
         }
 
         private void EditObject(int part)
         {
-            var selected = SelectedObject();
-            if (selected == null) return;
+            int held;
+            var selected = SelectedObject(out held);
+            if (selected == null || held < part) return;
             if (part == 0)
                 network.RequestEditApplication(selected[0]);
             else if (part == 1)
                 network.RequestEditGroup(selected[0], selected[1]);
-            else if (selected.Length > 2)
+            else
                 network.RequestEditLevel(selected[0], selected[1], selected[2]);
         }
 
-        // The host's dynamic-label dialogs: shown (0), hidden (1), without text (2).
+        // The host's dynamic-label dialogs for the group (and level): shown (0), hidden (1), without text (2).
         private void DynamicLabel(int kind)
         {
-            var selected = SelectedObject();
-            if (selected == null) return;
-            var level = selected.Length > 2 ? selected[2] : string.Empty;
+            int held;
+            var selected = SelectedObject(out held);
+            if (selected == null || held < 1) return;
             if (kind == 0)
-                network.RequestDynamicLabelDialog(selected[0], selected[1], level, LabelVariant, network.DefaultLanguage);
+                network.RequestDynamicLabelDialog(selected[0], selected[1], selected[2], LabelVariant, network.DefaultLanguage);
             else if (kind == 1)
-                network.RequestDynamicLabelDialogHidden(selected[0], selected[1], level, LabelVariant, network.DefaultLanguage);
+                network.RequestDynamicLabelDialogHidden(selected[0], selected[1], selected[2], LabelVariant, network.DefaultLanguage);
             else
                 network.RequestDynamicLabelDialogWithoutText(selected[0], selected[1], LabelVariant, network.DefaultLanguage);
         }
