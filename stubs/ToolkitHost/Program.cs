@@ -140,6 +140,9 @@ namespace ToolkitHost
                         break;
                     case "transfer":
                         var database = arguments.Count > 1 && arguments[1] == "database";
+                        // TransferUnit is given the address and port but talks through the model's
+                        // current connection, which the Toolkit has from its earlier dialogs.
+                        CGateCommunicatorFactory.GetConnection(address, int.Parse(port, CultureInfo.InvariantCulture), true);
                         factory.TransferUnit(project, network, arguments[0], database, address, port);
                         Finish(0);
                         break;

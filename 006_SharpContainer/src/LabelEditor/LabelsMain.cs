@@ -26,6 +26,7 @@ namespace LabelEditor
         private readonly NumericUpDown variantBox;
         private readonly Label statusLabel;
         private readonly Button sendButton;
+        private DataGridViewRow startRow;
 
         #endregion
 
@@ -117,14 +118,18 @@ namespace LabelEditor
                 sendButton.Enabled = false;
             }
 
-            var target = grid.Rows.Cast<DataGridViewRow>().FirstOrDefault(r => IsRow(r, appAddress, groupAddress, levelAddress < 0 ? null : (int?)levelAddress))
-                         ?? grid.Rows.Cast<DataGridViewRow>().FirstOrDefault(r => IsRow(r, appAddress, groupAddress, null));
-            if (target != null)
-            {
-                grid.CurrentCell = target.Cells[3];
-                grid.FirstDisplayedScrollingRowIndex = target.Index;
-            }
+            startRow = grid.Rows.Cast<DataGridViewRow>().FirstOrDefault(r => IsRow(r, appAddress, groupAddress, levelAddress < 0 ? null : (int?)levelAddress))
+                       ?? grid.Rows.Cast<DataGridViewRow>().FirstOrDefault(r => IsRow(r, appAddress, groupAddress, null));
             return ShowDialog(owner);
+        }
+
+        // The row ShowWindow opens on is selected once the grid shows.
+        protected override void OnShown(EventArgs e)
+        {
+            base.OnShown(e);
+            if (startRow == null || startRow.Index < 0) return;
+            grid.CurrentCell = startRow.Cells[3];
+            grid.FirstDisplayedScrollingRowIndex = startRow.Index;
         }
 
         // levelAddress null: the group's own row (no level).
