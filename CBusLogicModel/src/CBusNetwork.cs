@@ -87,7 +87,25 @@ namespace CBusLogicModel
         /// </summary>
         public bool IsNetworkOpen
         {
-            get { throw new NotImplementedException(); }
+            get
+            {
+                try
+                {
+                    var result = CGateCommunicatorFactory.Connection.Get(ObjectPath, "state");
+                    if (result.Status != ResultStatus.Succ)
+                    {
+                        Log.Debug("Network state of {0} not read:{1}", ObjectPath, result.GetErrorStr());
+                        return false;
+                    }
+                    return result.Dict.Any(kv => string.Equals(kv.Key, "state", StringComparison.OrdinalIgnoreCase)
+                                                 && string.Equals(kv.Value, "ok", StringComparison.OrdinalIgnoreCase));
+                }
+                catch (Exception e)
+                {
+                    Log.LogException(e);
+                    return false;
+                }
+            }
         }
 
         #endregion
@@ -118,11 +136,112 @@ namespace CBusLogicModel
         /// </summary>
         public void RefreshData()
         {
-            throw new NotImplementedException();
+            if (disposed) return;
+            LoadData();
+            var handler = PropertyChanged;
+            if (handler != null)
+                handler(this, new PropertyChangedEventArgs("Applications"));
         }
 
+        /// <summary>
+        /// Reads the network from C-Gate's database (and the project images, when asked) and
+        /// merges it into Applications: objects already there are kept and updated, so holders of
+        /// a group see its new levels.
+        /// </summary>
         private void LoadData()
         {
+            XElement networkElement;
+            try
+            {
+                var result = CGateCommunicatorFactory.Connection.DBGetXml(ObjectPath);
+                if (result.Status != ResultStatus.Succ || string.IsNullOrEmpty(result.Dict["XML"]))
+                {
+                    Log.Debug("Network {0} not loaded:{1}", ObjectPath, result.GetErrorStr());
+                    return;
+                }
+                networkElement = XElement.Parse(result.Dict["XML"]);
+            }
+            catch (Exception e)
+            {
+                Log.LogException(e);
+                return;
+            }
+
+            lock (syncRoot)
+            {
+                Name = Text(networkElement, "TagName");
+                var language = Text(networkElement, "DefaultLanguage");
+                if (!string.IsNullOrEmpty(language))
+                    DefaultLanguage = language;
+
+                Merge(Applications, networkElement.Elements("Application"),
+                      e => new CBusApplication(this, Text(e, "Address"), Text(e, "TagName")),
+                      (app, e) => Merge(app.Groups, e.Elements("Group"),
+                          ge => new CBusGroup(app, Text(ge, "Address"), Text(ge, "TagName")),
+                          (group, ge) => Merge(group.Levels, ge.Elements("Level"),
+                              le => new CBusLevel(group, Text(le, "Address"), Text(le, "TagName")),
+                              (level, le) => { })));
+
+                unitElements = networkElement.Elements("Unit")
+                    .Where(u => Text(u, "Address") != null)
+                    .GroupBy(u => Text(u, "Address"))
+                    .ToDictionary(g => g.Key, g => g.First());
+            }
+
+            if (includeImages)
+            {
+                try
+                {
+                    var images = CGateCommunicatorFactory.Connection.FileDownloadProjectImages(ProjectName);
+                    lock (syncRoot)
+                    {
+                        foreach (var old in ProjectImages)
+                            old.Value.Dispose();
+                        ProjectImages = images;
+                    }
+                }
+                catch (Exception e)
+                {
+                    Log.LogException(e);
+                }
+            }
+        }
+
+        // Makes list hold one object per element (by Address), in the elements' order.
+        private static void Merge<T>(List<T> list, IEnumerable<XElement> elements, Func<XElement, T> create, Action<T, XElement> update)
+            where T : CBusObjects.BaseObjects.CBusBaseObject
+        {
+            var merged = new List<T>();
+            foreach (var element in elements)
+            {
+                var address = Text(element, "Address");
+                var item = list.FirstOrDefault(o => o.Address == address) ?? create(element);
+                item.Name = Text(element, "TagName");
+                update(item, element);
+                merged.Add(item);
+            }
+            list.Clear();
+            list.AddRange(merged);
+        }
+
+        private static string Text(XElement element, string name)
+        {
+            var child = element.Element(name);
+            return child == null ? null : child.Value.Trim();
+        }
+
+        /// <summary>
+        /// The unit's parameter names in the database, null when the network has no such unit.
+        /// </summary>
+        internal List<string> GetUnitParameterNames(string unitAddress)
+        {
+            lock (syncRoot)
+            {
+                XElement unit;
+                if (!unitElements.TryGetValue(unitAddress, out unit))
+                    return null;
+                return unit.Elements("PP").Select(pp => (string)pp.Attribute("Name")).Where(n => !string.IsNullOrEmpty(n)).ToList();
+            }
         }
 
         /// <summary>
@@ -130,7 +249,18 @@ namespace CBusLogicModel
         /// </summary>
         public bool SendSetDefaultLanguageCommand()
         {
-            throw new NotImplementedException();
+            try
+            {
+                var result = CGateCommunicatorFactory.Connection.DBSet(ObjectPath + "/DefaultLanguage", DefaultLanguage);
+                if (result.Status == ResultStatus.Succ)
+                    return true;
+                Log.Debug("Default language of {0} not set:{1}", ObjectPath, result.GetErrorStr());
+            }
+            catch (Exception e)
+            {
+                Log.LogException(e);
+            }
+            return false;
         }
 
         #endregion
@@ -239,9 +369,34 @@ namespace CBusLogicModel
 
         #endregion
 
+        /// <summary>
+        /// Drops the data, the images and every subscriber.
+        /// </summary>
         public void Dispose()
         {
-            throw new NotImplementedException();
+            if (disposed) return;
+            disposed = true;
+            lock (syncRoot)
+            {
+                foreach (var image in ProjectImages)
+                    image.Value.Dispose();
+                ProjectImages.Clear();
+                Applications.Clear();
+                unitElements.Clear();
+            }
+            PropertyChanged = null;
+            SetDefaultLanguage = null;
+            AddLanguage = null;
+            dynamicLabelDialogRequest = null;
+            dynamicLabelDialogHiddenRequest = null;
+            dynamicLabelDialogWithoutTextRequest = null;
+            showHelp = null;
+            addApplicationEvent = null;
+            editApplicationEvent = null;
+            addGroupEvent = null;
+            editGroupEvent = null;
+            addLevelEvent = null;
+            editLevelEvent = null;
         }
     }
 }

@@ -10,9 +10,24 @@ namespace CBusLogicModel.Logic
     /// </summary>
     public static class CBusNetworkGlobalManager
     {
+        private static readonly object SyncRoot = new object();
+        private static readonly List<CBusNetwork> Networks = new List<CBusNetwork>();
+
+        /// <summary>
+        /// The network of projectName at networkAddress, made (and loaded) on first use.
+        /// </summary>
         public static CBusNetwork GetNetwork(string projectName, string networkAddress, bool includeImages)
         {
-            throw new NotImplementedException();
+            lock (SyncRoot)
+            {
+                var network = Networks.FirstOrDefault(n => n.ProjectName == projectName && n.NetworkAddress == networkAddress);
+                if (network == null)
+                {
+                    network = new CBusNetwork(projectName, networkAddress, includeImages);
+                    Networks.Add(network);
+                }
+                return network;
+            }
         }
 
         /// <summary>
@@ -20,7 +35,20 @@ namespace CBusLogicModel.Logic
         /// </summary>
         public static void OnProjectXMLChanged(string projectName)
         {
-            throw new NotImplementedException();
+            List<CBusNetwork> changed;
+            lock (SyncRoot)
+                changed = Networks.Where(n => n.ProjectName == projectName).ToList();
+            foreach (var network in changed)
+            {
+                try
+                {
+                    network.RefreshData();
+                }
+                catch (Exception e)
+                {
+                    Log.LogException(e);
+                }
+            }
         }
     }
 }

@@ -83,31 +83,193 @@ namespace CBusLogicModel.Units
 
         #region Load and save
 
+        /// <summary>
+        /// Locks the unit, starts a programming session, loads all its parameters (progress in
+        /// LoadSaveProgress), reads them into Parameters, ends the session and unlocks.
+        /// LoadSucceeded tells the outcome.
+        /// </summary>
         public void LoadUnit()
         {
-            throw new NotImplementedException();
-        }
+            LoadSucceeded = false;
+            ResetLoadSaveProgress();
+            var names = Network == null ? null : Network.GetUnitParameterNames(UnitAddress);
+            if (names == null)
+            {
+                Log.Debug("Unit {0} is not in the network database", UnitPath);
+                return;
+            }
 
-        public bool SaveUnit(bool database, bool physical, bool entireUnit)
-        {
-            throw new NotImplementedException();
+            LoadSucceeded = RunSession(connection =>
+            {
+                if (!Check(connection.PPLoadAll(ProgName, UnitPath, ReportProgress), "pp load"))
+                    return false;
+                var values = ReadParameters(connection, names);
+                if (values == null)
+                    return false;
+                lock (Parameters)
+                {
+                    Parameters.Clear();
+                    Parameters.AddRange(values.Select(kv => new PPAttribute(kv.Key, kv.Value)));
+                }
+                LoadSaveProgress.Progress = 100;
+                return true;
+            });
         }
 
         /// <summary>
-        /// Resets the unit's parameters to their defaults through C-Gate and reloads them.
+        /// Writes the changed parameters (all of them with entireUnit) to the unit through a
+        /// programming session (physical) and/or into C-Gate's database, which is then saved
+        /// with the project (database). False on any failed step.
+        /// </summary>
+        public bool SaveUnit(bool database, bool physical, bool entireUnit)
+        {
+            ResetLoadSaveProgress();
+            List<PPAttribute> toSave;
+            lock (Parameters)
+                toSave = Parameters.Where(p => entireUnit || p.IsChanged).ToList();
+
+            if (physical && toSave.Count > 0)
+            {
+                var saved = RunSession(connection =>
+                {
+                    foreach (var attr in toSave)
+                    {
+                        if (!Check(connection.PPSet(ProgName, attr.Name, attr.Value), "pp set " + attr.Name))
+                            return false;
+                    }
+                    return Check(connection.PPSave(ProgName, UnitPath, toSave.Select(p => p.Name).ToList(), ReportProgress), "pp save");
+                });
+                if (!saved)
+                    return false;
+            }
+
+            if (database && toSave.Count > 0)
+            {
+                try
+                {
+                    var connection = CGateCommunicatorFactory.Connection;
+                    foreach (var attr in toSave)
+                    {
+                        if (!Check(connection.DBSet(UnitPath + "/" + attr.Name, attr.Value), "dbset " + attr.Name))
+                            return false;
+                    }
+                    if (!Check(connection.ProjectSave(ProjectName), "project save"))
+                        return false;
+                }
+                catch (Exception e)
+                {
+                    Log.LogException(e);
+                    return false;
+                }
+            }
+
+            if (database || physical)
+            {
+                foreach (var attr in toSave)
+                    attr.AcceptChanges();
+            }
+            LoadSaveProgress.Progress = 100;
+            return true;
+        }
+
+        /// <summary>
+        /// Has C-Gate reset the unit's parameters to their defaults and puts those into
+        /// Parameters as changes; saving the unit makes them take effect.
         /// </summary>
         public bool ResetUnit()
         {
-            throw new NotImplementedException();
+            ResetLoadSaveProgress();
+            List<string> names;
+            lock (Parameters)
+                names = Parameters.Select(p => p.Name).ToList();
+            if (names.Count == 0)
+            {
+                Log.Debug("Unit {0} has no loaded parameters to reset", UnitPath);
+                return false;
+            }
+
+            return RunSession(connection =>
+            {
+                if (!Check(connection.PPLoadAll(ProgName, UnitPath, ReportProgress), "pp load")
+                    || !Check(connection.PPResetToDefaults(ProgName), "pp reset_to_defaults"))
+                    return false;
+                var values = ReadParameters(connection, names);
+                if (values == null)
+                    return false;
+                lock (Parameters)
+                {
+                    foreach (var kv in values)
+                        Parameters.First(p => p.Name == kv.Key).Value = kv.Value;
+                }
+                LoadSaveProgress.Progress = 100;
+                return true;
+            });
         }
 
         /// <summary>
-        /// Sends the labels of the groups the unit's keys show (parameters KeyGroup*, value
-        /// "app/group") to the unit, optionally clearing its labels first.
+        /// Sends the labels the unit's keys show to the unit: for each parameter
+        /// Key&lt;n&gt;GroupAddress, the group's name on the unit's application (parameter
+        /// Application, else lighting 56); on a trigger application, each level's name by its
+        /// action selector. The language is the network's default language. clearFirst clears
+        /// the unit's labels before.
         /// </summary>
         public bool SaveDlt(bool clearFirst)
         {
-            throw new NotImplementedException();
+            ResetLoadSaveProgress();
+            List<PPAttribute> keys;
+            string appAddress;
+            lock (Parameters)
+            {
+                keys = Parameters.Where(p => p.Name.StartsWith("Key", StringComparison.OrdinalIgnoreCase)
+                                             && p.Name.EndsWith("GroupAddress", StringComparison.OrdinalIgnoreCase)).ToList();
+                var app = Parameters.FirstOrDefault(p => p.Name == "Application");
+                appAddress = app == null || string.IsNullOrEmpty(app.Value) ? LightingAppAddress : app.Value;
+            }
+
+            int language;
+            if (Network == null || !int.TryParse(Network.DefaultLanguage, NumberStyles.Integer, CultureInfo.InvariantCulture, out language))
+                language = 0;
+            var application = Network == null ? null : Network.FindApplication(appAddress);
+            var trigger = application != null && application.AddressAsInt >= 202 && application.AddressAsInt <= 239 || appAddress == "255";
+
+            try
+            {
+                var connection = CGateCommunicatorFactory.Connection;
+                if (clearFirst && !Check(connection.LabelClearEdlt(UnitPath), "label clearedlt"))
+                    return false;
+
+                for (var i = 0; i < keys.Count; i++)
+                {
+                    var group = application == null ? null : application.Groups.FirstOrDefault(g => g.Address == keys[i].Value);
+                    if (group != null)
+                    {
+                        if (trigger)
+                        {
+                            foreach (var level in group.Levels)
+                            {
+                                if (!Check(SendLabel(connection, appAddress, language, group.AddressAsInt, level.AddressAsInt, level.Name), "trigger label"))
+                                    return false;
+                            }
+                        }
+                        else if (!Check(SendLabel(connection, appAddress, language, group.AddressAsInt, -1, group.Name), "lighting label"))
+                        {
+                            return false;
+                        }
+                    }
+                    else
+                    {
+                        Log.Debug("{0}: {1}={2} names no group of application {3}", UnitPath, keys[i].Name, keys[i].Value, appAddress);
+                    }
+                    LoadSaveProgress.Progress = 100 * (i + 1) / keys.Count;
+                }
+            }
+            catch (Exception e)
+            {
+                Log.LogException(e);
+                return false;
+            }
+            LoadSaveProgress.Progress = 100;
+            return true;
         }
 
         public void ResetLoadSaveProgress()
@@ -121,11 +283,27 @@ namespace CBusLogicModel.Units
 
         /// <summary>
         /// Reads a parameter through C-Gate: fromUnit asks the unit on the network (get), else
-        /// the programming session (pp get). Null when C-Gate gives no value.
+        /// C-Gate's database (dbget). Null when C-Gate gives no value.
         /// </summary>
         public string GetParameterFromCGate(string name, bool fromUnit)
         {
-            throw new NotImplementedException();
+            try
+            {
+                var connection = CGateCommunicatorFactory.Connection;
+                var result = fromUnit ? connection.Get(UnitPath, name) : connection.DBGet(UnitPath + "/" + name);
+                if (result.Status != ResultStatus.Succ)
+                {
+                    Log.Debug("Parameter {0} of {1} not read:{2}", name, UnitPath, result.GetErrorStr());
+                    return null;
+                }
+                return result.Dict.Where(kv => string.Equals(kv.Key, name, StringComparison.OrdinalIgnoreCase))
+                    .Select(kv => kv.Value).FirstOrDefault();
+            }
+            catch (Exception e)
+            {
+                Log.LogException(e);
+                return null;
+            }
         }
 
         /// <summary>
@@ -133,7 +311,102 @@ namespace CBusLogicModel.Units
         /// </summary>
         public bool DoPSync()
         {
-            throw new NotImplementedException();
+            try
+            {
+                return Check(CGateCommunicatorFactory.Connection.Do(UnitPath, "psync"), "do psync");
+            }
+            catch (Exception e)
+            {
+                Log.LogException(e);
+                return false;
+            }
+        }
+
+        #endregion
+
+        #region Helpers
+
+        private const string LightingAppAddress = "56";
+
+        /// <summary>
+        /// Runs work inside pp lock / pp start ... pp end / pp unlock; the session is always
+        /// closed again. False when a step fails or throws.
+        /// </summary>
+        private bool RunSession(Func<CGateConnection, bool> work)
+        {
+            CGateConnection connection = null;
+            var locked = false;
+            var started = false;
+            var ok = false;
+            try
+            {
+                connection = CGateCommunicatorFactory.Connection;
+                locked = Check(connection.PPLock(LockName, UnitPath), "pp lock");
+                started = locked && Check(connection.PPStart(ProgName, LockName), "pp start");
+                ok = started && work(connection);
+            }
+            catch (Exception e)
+            {
+                Log.LogException(e);
+                ok = false;
+            }
+
+            try
+            {
+                if (started)
+                    ok &= Check(connection.PPEnd(ProgName), "pp end");
+                if (locked)
+                    ok &= Check(connection.PPUnlock(LockName), "pp unlock");
+            }
+            catch (Exception e)
+            {
+                Log.LogException(e);
+                ok = false;
+            }
+            return ok;
+        }
+
+        // pp get of each name; null when one fails.
+        private List<KeyValuePair<string, string>> ReadParameters(CGateConnection connection, List<string> names)
+        {
+            var values = new List<KeyValuePair<string, string>>();
+            foreach (var name in names)
+            {
+                var result = connection.PPGet(ProgName, name);
+                if (!Check(result, "pp get " + name))
+                    return null;
+                string value;
+                result.Dict.TryGetValue(name, out value);
+                values.Add(new KeyValuePair<string, string>(name, value));
+            }
+            return values;
+        }
+
+        // Lighting labels for actionSelector -1, else trigger labels; text beyond Latin-1 goes as Unicode.
+        private static CGateRspResult SendLabel(CGateConnection connection, string appAddress, int language, int group, int actionSelector, string text)
+        {
+            text = text ?? string.Empty;
+            var unicode = text.Any(c => c > '\u00FF');
+            if (actionSelector < 0)
+                return unicode ? connection.LightingUnicodeLabel(appAddress, language, group, 1, text)
+                               : connection.LightingLabel(appAddress, language, group, 1, text);
+            return unicode ? connection.TriggerUnicodeLabel(appAddress, language, group, actionSelector, 1, text)
+                           : connection.TriggerLabel(appAddress, language, group, actionSelector, 1, text);
+        }
+
+        private void ReportProgress(string percent)
+        {
+            int value;
+            if (int.TryParse(percent, NumberStyles.Integer, CultureInfo.InvariantCulture, out value))
+                LoadSaveProgress.Progress = value;
+        }
+
+        private bool Check(CGateRspResult result, string step)
+        {
+            if (result.Status == ResultStatus.Succ)
+                return true;
+            Log.Debug("{0} for {1} failed:{2}", step, UnitPath, result.GetErrorStr());
+            return false;
         }
 
         #endregion
