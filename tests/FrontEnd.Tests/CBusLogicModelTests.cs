@@ -24,7 +24,7 @@ namespace FrontEnd.Tests
         public CBusLogicModelTests(CGateServerFixture fixture)
         {
             this.fixture = fixture;
-            connection = CGateCommunicatorFactory.GetConnection("127.0.0.1", fixture.Port, false);
+            connection = CGateCommunicatorFactory.GetConnection("127.0.0.1", fixture.TlsPort, true);
         }
 
         private static CBusNetwork Network()
