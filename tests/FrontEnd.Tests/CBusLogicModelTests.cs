@@ -66,7 +66,7 @@ namespace FrontEnd.Tests
         [Fact]
         public void UnitsLoadTheirParametersWithProgress()
         {
-            var edlt = new EDLTUnit("HOME", "254", "10", string.Empty, true, Network(), null);
+            var edlt = new EDLTUnit("HOME", "254", "10", string.Empty, false, Network(), null);
             var seen = Track(edlt);
             edlt.LoadUnit();
             Assert.True(edlt.LoadSucceeded);
@@ -75,7 +75,8 @@ namespace FrontEnd.Tests
             Assert.Equal(100, edlt.LoadSaveProgress.Progress);
             Assert.Equal("1.2.0", edlt.GetParameterFromCGate("FirmwareVersion", true));
 
-            var dimmer = new ArcDimmerUnit("HOME", "254", "21", string.Empty, false, Network(), "Dimmer 6ch");
+            // A database unit reads the database.
+            var dimmer = new ArcDimmerUnit("HOME", "254", "21", string.Empty, true, Network(), "Dimmer 6ch");
             dimmer.LoadUnit();
             Assert.True(dimmer.LoadSucceeded);
             Assert.Equal(6, dimmer.Parameters.Count(p => p.Name.StartsWith("Channel")));

@@ -84,8 +84,9 @@ namespace CBusLogicModel.Units
         #region Load and save
 
         /// <summary>
-        /// Locks the unit, starts a programming session, loads all its parameters (progress in
-        /// LoadSaveProgress), reads them into Parameters, ends the session and unlocks.
+        /// Reads the unit's parameters (those the network database lists) into Parameters: a
+        /// database unit from C-Gate's database (dbget), else from the unit through a programming
+        /// session (pp lock, pp start, pp load all with progress, pp get, pp end, pp unlock).
         /// LoadSucceeded tells the outcome.
         /// </summary>
         public void LoadUnit()
@@ -99,39 +100,72 @@ namespace CBusLogicModel.Units
                 return;
             }
 
-            LoadSucceeded = RunSession(connection =>
+            List<KeyValuePair<string, string>> values = null;
+            if (DatabaseUnit)
             {
-                if (!Check(connection.PPLoadAll(ProgName, UnitPath, ReportProgress), "pp load"))
-                    return false;
-                var values = ReadParameters(connection, names);
-                if (values == null)
-                    return false;
-                lock (Parameters)
+                try
                 {
-                    Parameters.Clear();
-                    Parameters.AddRange(values.Select(kv => new PPAttribute(kv.Key, kv.Value)));
+                    values = ReadDatabase(CGateCommunicatorFactory.Connection, names);
                 }
-                LoadSaveProgress.Progress = 100;
-                return true;
-            });
+                catch (Exception e)
+                {
+                    Log.LogException(e);
+                }
+            }
+            else
+            {
+                RunSession(connection =>
+                {
+                    if (!Check(connection.PPLoadAll(ProgName, UnitPath, ReportProgress), "pp load"))
+                        return false;
+                    values = ReadParameters(connection, names);
+                    return values != null;
+                });
+            }
+            if (values == null)
+                return;
+
+            lock (Parameters)
+            {
+                Parameters.Clear();
+                Parameters.AddRange(values.Select(kv => new PPAttribute(kv.Key, kv.Value)));
+            }
+            LoadSaveProgress.Progress = 100;
+            LoadSucceeded = true;
         }
 
         /// <summary>
-        /// Writes the changed parameters (all of them with entireUnit) to the unit through a
-        /// programming session (physical) and/or into C-Gate's database, which is then saved
-        /// with the project (database). False on any failed step.
+        /// Writes the parameters whose values differ from the target's (all of them with
+        /// entireUnit) to the unit through a programming session (physical: pp lock, pp start,
+        /// pp load all, pp get, pp set, pp save with progress, pp end, pp unlock) and/or into
+        /// C-Gate's database, then saved with the project (database: dbget, dbset, project save).
+        /// So a unit loaded from the database is transferred to the unit and the other way round.
+        /// False on any failed step.
         /// </summary>
         public bool SaveUnit(bool database, bool physical, bool entireUnit)
         {
             ResetLoadSaveProgress();
-            List<PPAttribute> toSave;
+            List<PPAttribute> parameters;
             lock (Parameters)
-                toSave = Parameters.Where(p => entireUnit || p.IsChanged).ToList();
+                parameters = Parameters.ToList();
+            var names = parameters.Select(p => p.Name).ToList();
 
-            if (physical && toSave.Count > 0)
+            if (physical && parameters.Count > 0)
             {
                 var saved = RunSession(connection =>
                 {
+                    var toSave = parameters;
+                    if (!entireUnit)
+                    {
+                        if (!Check(connection.PPLoadAll(ProgName, UnitPath, null), "pp load"))
+                            return false;
+                        var current = ReadParameters(connection, names);
+                        if (current == null)
+                            return false;
+                        toSave = Differing(parameters, current);
+                    }
+                    if (toSave.Count == 0)
+                        return true;
                     foreach (var attr in toSave)
                     {
                         if (!Check(connection.PPSet(ProgName, attr.Name, attr.Value), "pp set " + attr.Name))
@@ -143,17 +177,25 @@ namespace CBusLogicModel.Units
                     return false;
             }
 
-            if (database && toSave.Count > 0)
+            if (database && parameters.Count > 0)
             {
                 try
                 {
                     var connection = CGateCommunicatorFactory.Connection;
+                    var toSave = parameters;
+                    if (!entireUnit)
+                    {
+                        var current = ReadDatabase(connection, names);
+                        if (current == null)
+                            return false;
+                        toSave = Differing(parameters, current);
+                    }
                     foreach (var attr in toSave)
                     {
                         if (!Check(connection.DBSet(UnitPath + "/" + attr.Name, attr.Value), "dbset " + attr.Name))
                             return false;
                     }
-                    if (!Check(connection.ProjectSave(ProjectName), "project save"))
+                    if (toSave.Count > 0 && !Check(connection.ProjectSave(ProjectName), "project save"))
                         return false;
                 }
                 catch (Exception e)
@@ -165,7 +207,7 @@ namespace CBusLogicModel.Units
 
             if (database || physical)
             {
-                foreach (var attr in toSave)
+                foreach (var attr in parameters)
                     attr.AcceptChanges();
             }
             LoadSaveProgress.Progress = 100;
@@ -364,6 +406,33 @@ namespace CBusLogicModel.Units
                 ok = false;
             }
             return ok;
+        }
+
+        // The named parameters from C-Gate's database (one dbget of the unit); null when it fails
+        // or lacks one.
+        private List<KeyValuePair<string, string>> ReadDatabase(CGateConnection connection, List<string> names)
+        {
+            var result = connection.DBGet(UnitPath);
+            if (!Check(result, "dbget"))
+                return null;
+            var values = new List<KeyValuePair<string, string>>();
+            foreach (var name in names)
+            {
+                string value;
+                if (!result.Dict.TryGetValue(name, out value))
+                {
+                    Log.Debug("dbget of {0} gave no {1}", UnitPath, name);
+                    return null;
+                }
+                values.Add(new KeyValuePair<string, string>(name, value));
+                LoadSaveProgress.Progress = 100 * values.Count / names.Count;
+            }
+            return values;
+        }
+
+        private static List<PPAttribute> Differing(List<PPAttribute> parameters, List<KeyValuePair<string, string>> current)
+        {
+            return parameters.Where(p => !current.Any(kv => kv.Key == p.Name && kv.Value == p.Value)).ToList();
         }
 
         // pp get of each name; null when one fails.
