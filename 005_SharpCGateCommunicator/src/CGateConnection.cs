@@ -52,7 +52,7 @@ namespace SharpCGateCommunicator
         {
             get
             {
-                if (tcpClient == null)
+                if (tcpClient == null || tcpClient.Client == null)
                 {
                     return false;
                 }
@@ -277,13 +277,13 @@ namespace SharpCGateCommunicator
         {
             RspCurLine += strResponse;
 
-            int pos = RspCurLine.IndexOf(Environment.NewLine, StringComparison.Ordinal);
+            int pos = RspCurLine.IndexOf("\r\n", StringComparison.Ordinal);
 
             while (pos >= 0)
             {
                 ProcessOneLineRsp(RspCurLine.Substring(0, pos));
                 RspCurLine = RspCurLine.Substring(pos + 2);
-                pos = RspCurLine.IndexOf(Environment.NewLine, StringComparison.Ordinal);
+                pos = RspCurLine.IndexOf("\r\n", StringComparison.Ordinal);
             }
 
             PeekCmdIDAndResetTimer(RspCurLine);
