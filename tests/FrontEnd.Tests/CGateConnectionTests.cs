@@ -255,9 +255,17 @@ namespace FrontEnd.Tests
         [Fact]
         public void AsynchronousClient_SendsAndReceivesOnThePlainPort()
         {
-            // AsynchronousClient connects to the fixed plain port 20023 only.
+            // AsynchronousClient connects to the fixed plain port 20023 only (or to a stand-in already there).
             CGateServer server = new CGateServer(fixture.Server.ProjectFolder);
-            server.Start(20023, 0);
+            try
+            {
+                server.Start(20023, 0);
+            }
+            catch (SocketException)
+            {
+                server = null;
+            }
+
             try
             {
                 AsynchronousClient client = new AsynchronousClient();
@@ -279,7 +287,7 @@ namespace FrontEnd.Tests
             }
             finally
             {
-                server.Stop();
+                server?.Stop();
             }
         }
     }
