@@ -1,9 +1,11 @@
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
+using System.Threading;
 using ArcDimarTabs.Mapping;
 using ArcDimarTabs.ViewModel;
 using ArcDimarTabs.ViewModel.UnitIdentificationTab;
@@ -148,17 +150,20 @@ namespace FrontEnd.Tests
     [Collection("UdpPort9050")]
     public class HydraLogPluginTests
     {
+        /// <summary>
+        /// The lines that arrive within half a second (polled: a blocking receive's timeout is
+        /// restarted by Mono whenever a garbage collection interrupts it).
+        /// </summary>
         private static List<string> ReceiveLines(UdpClient listener)
         {
             var lines = new List<string>();
             var sender = new IPEndPoint(IPAddress.Any, 0);
-            try
+            for (var watch = Stopwatch.StartNew(); watch.ElapsedMilliseconds < 500; )
             {
-                while (true)
+                if (listener.Available > 0)
                     lines.Add(CryptTool.Decrypt(Encoding.UTF8.GetString(listener.Receive(ref sender)), Log.LogPassword));
-            }
-            catch (SocketException)
-            {
+                else
+                    Thread.Sleep(20);
             }
             return lines;
         }
@@ -169,7 +174,6 @@ namespace FrontEnd.Tests
             var plugin = new ProjectXMLChangePlugin();
             using (var listener = new UdpClient(new IPEndPoint(IPAddress.Loopback, 9050)))
             {
-                listener.Client.ReceiveTimeout = 500;
                 plugin.SharpLog("Info", "from the Hydra host");
                 Assert.Contains(ReceiveLines(listener), line => line.EndsWith("(DEBUG) from the Hydra host"));
 
