@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Xml.Linq;
-using CBusLogicModel;
 using CBusLogicModel.Units.ArcDimmer;
 using Microsoft.Win32;
 using SharpLogger;

@@ -1,9 +1,11 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using CBusLogicModel;
 using CBusLogicModel.Units.ArcDimmer;
 using MVVMBase;
 using MVVMBase.DictionaryViewModel;
+using SharpLogger;
 
 namespace ArcDimarTabs.Mapping
 {
@@ -36,9 +38,18 @@ namespace ArcDimarTabs.Mapping
         /// </summary>
         public void FromModel()
         {
-            var viewModel = CreateViewModel();
-            viewModel.Unit = Unit;
-            Dict[Name] = viewModel;
+            try
+            {
+                var viewModel = CreateViewModel();
+                viewModel.Unit = Unit;
+                Dict[Name] = viewModel;
+            }
+            catch (Exception e)
+            {
+                Log.Debug("{0} could not be loaded from the unit", Name);
+                Log.LogException(e);
+                throw;
+            }
         }
 
         /// <summary>
@@ -48,8 +59,18 @@ namespace ArcDimarTabs.Mapping
         public void ToModel()
         {
             object viewModel;
-            if (Dict.TryGetValue(Name, out viewModel) && viewModel is ViewModelBase)
+            if (!Dict.TryGetValue(Name, out viewModel) || !(viewModel is ViewModelBase))
+                return;
+            try
+            {
                 WriteViewModel((ViewModelBase)viewModel);
+            }
+            catch (Exception e)
+            {
+                Log.Debug("{0} could not be written into the unit", Name);
+                Log.LogException(e);
+                throw;
+            }
         }
 
         protected abstract ViewModelBase CreateViewModel();
