@@ -230,6 +230,10 @@ namespace SharpCGateCommunicator
                         content = Encoding.UTF8.GetString(so.buffer, 0, bytesRead);
                         AddRsp(content);
                     }
+                    else
+                    {
+                        return; // the server closed the connection: no more data
+                    }
                 }
                 else
                 {
@@ -239,6 +243,10 @@ namespace SharpCGateCommunicator
                     {
                         content = Encoding.UTF8.GetString(so.buffer, 0, bytesRead);
                         AddRsp(content);
+                    }
+                    else
+                    {
+                        return; // the server closed the connection: no more data
                     }
                 }
 
