@@ -148,7 +148,7 @@ namespace LabelEditor
                 foreach (var group in application.Groups)
                 {
                     grid.Rows.Add(application.Address, group.Address, string.Empty, group.Name);
-                    if (includeLevels && IsTrigger(application.AddressAsInt))
+                    if (includeLevels && CBusApplication.IsTriggerAddress(application.AddressAsInt))
                         foreach (var level in group.Levels)
                             grid.Rows.Add(application.Address, group.Address, level.Address, level.Name);
                 }
@@ -167,12 +167,6 @@ namespace LabelEditor
             }
         }
 
-        // Trigger control applications are 202-239; the rest are lighting.
-        private static bool IsTrigger(int appAddress)
-        {
-            return appAddress >= 202 && appAddress <= 239;
-        }
-
         /// <summary>
         /// Sends the selected row's text as its label: the lighting or trigger label command by the
         /// application, the unicode form when the text has characters beyond ISO-8859-1.
@@ -188,20 +182,13 @@ namespace LabelEditor
             var action = levelText.Length == 0 ? -1 : int.Parse(levelText, CultureInfo.InvariantCulture);
             var text = Convert.ToString(row.Cells[3].Value);
             var variant = (int)variantBox.Value;
-            var unicode = text.Any(c => c > '\u00FF');
             var connection = CGateCommunicatorFactory.Connection;
 
             CGateRspResult result;
             try
             {
-                if (IsTrigger(int.Parse(app, CultureInfo.InvariantCulture)))
-                    result = unicode
-                        ? connection.TriggerUnicodeLabel(app, Language, group, action, variant, text)
-                        : connection.TriggerLabel(app, Language, group, action, variant, text);
-                else
-                    result = unicode
-                        ? connection.LightingUnicodeLabel(app, Language, group, variant, text)
-                        : connection.LightingLabel(app, Language, group, variant, text);
+                result = CBusApplication.SendLabel(connection, app, CBusApplication.IsTriggerAddress(int.Parse(app, CultureInfo.InvariantCulture)),
+                                                   Language, group, action, variant, text);
             }
             catch (Exception e)
             {

@@ -272,7 +272,7 @@ namespace CBusLogicModel.Units
             if (Network == null || !int.TryParse(Network.DefaultLanguage, NumberStyles.Integer, CultureInfo.InvariantCulture, out language))
                 language = 0;
             var application = Network == null ? null : Network.FindApplication(appAddress);
-            var trigger = application != null && application.AddressAsInt >= 202 && application.AddressAsInt <= 239 || appAddress == "255";
+            var trigger = application != null && CBusApplication.IsTriggerAddress(application.AddressAsInt) || appAddress == "255";
 
             try
             {
@@ -289,11 +289,11 @@ namespace CBusLogicModel.Units
                         {
                             foreach (var level in group.Levels)
                             {
-                                if (!Check(SendLabel(connection, appAddress, language, group.AddressAsInt, level.AddressAsInt, level.Name), "trigger label"))
+                                if (!Check(CBusApplication.SendLabel(connection, appAddress, true, language, group.AddressAsInt, level.AddressAsInt, 1, level.Name), "trigger label"))
                                     return false;
                             }
                         }
-                        else if (!Check(SendLabel(connection, appAddress, language, group.AddressAsInt, -1, group.Name), "lighting label"))
+                        else if (!Check(CBusApplication.SendLabel(connection, appAddress, false, language, group.AddressAsInt, -1, 1, group.Name), "lighting label"))
                         {
                             return false;
                         }
@@ -449,18 +449,6 @@ namespace CBusLogicModel.Units
                 values.Add(new KeyValuePair<string, string>(name, value));
             }
             return values;
-        }
-
-        // Lighting labels for actionSelector -1, else trigger labels; text beyond Latin-1 goes as Unicode.
-        private static CGateRspResult SendLabel(CGateConnection connection, string appAddress, int language, int group, int actionSelector, string text)
-        {
-            text = text ?? string.Empty;
-            var unicode = text.Any(c => c > '\u00FF');
-            if (actionSelector < 0)
-                return unicode ? connection.LightingUnicodeLabel(appAddress, language, group, 1, text)
-                               : connection.LightingLabel(appAddress, language, group, 1, text);
-            return unicode ? connection.TriggerUnicodeLabel(appAddress, language, group, actionSelector, 1, text)
-                           : connection.TriggerLabel(appAddress, language, group, actionSelector, 1, text);
         }
 
         private void ReportProgress(string percent)
