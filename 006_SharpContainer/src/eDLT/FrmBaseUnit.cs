@@ -315,28 +315,16 @@ namespace eDLT
         public bool SaveUnit(bool database, bool physical, bool saveUnit, bool saveDlt, bool setDefaultLanguage)
         {
             if (units.Count == 0) return false;
-            grid.EndEdit();
             var unit = units[0];
-            bool saved;
-            Cursor = Cursors.WaitCursor;
-            try
+            var saved = Save(() =>
             {
-                saved = unit.SaveUnit(database, physical, saveUnit);
-                if (saved && saveDlt) saved = unit.SaveDlt(true);
-                if (saved && setDefaultLanguage) saved = network.SendSetDefaultLanguageCommand();
-            }
-            catch (Exception e)
-            {
-                Log.LogException(e);
-                saved = false;
-            }
-            Cursor = Cursors.Default;
-
+                var done = unit.SaveUnit(database, physical, saveUnit);
+                if (done && saveDlt) done = unit.SaveDlt(true);
+                if (done && setDefaultLanguage) done = network.SendSetDefaultLanguageCommand();
+                return done;
+            });
             if (!saved)
-            {
-                ShowSaveFailed();
                 return false;
-            }
             CloseUnitForm();
             return true;
         }
@@ -347,10 +335,7 @@ namespace eDLT
         /// </summary>
         public bool SaveUnitForGlobalProgramming(string unitAddress)
         {
-            grid.EndEdit();
-            bool saved;
-            Cursor = Cursors.WaitCursor;
-            try
+            return Save(() =>
             {
                 var target = units.FirstOrDefault(u => u.UnitAddress == unitAddress);
                 if (target == null)
@@ -358,18 +343,28 @@ namespace eDLT
                     target = new EDLTUnit(projectName, network.NetworkAddress, unitAddress, progName, databaseUnit, network, UnitCaption);
                     target.LoadUnit();
                 }
-                saved = target.LoadSucceeded;
-                if (saved)
+                if (!target.LoadSucceeded)
+                    return false;
+                foreach (var row in grid.Rows.Cast<DataGridViewRow>())
                 {
-                    foreach (var row in grid.Rows.Cast<DataGridViewRow>())
-                    {
-                        var setting = (PPAttribute)row.Tag;
-                        var parameter = target.Parameters.FirstOrDefault(p => p.Name == setting.Name);
-                        if (parameter != null && editedParameters.Contains(setting.Name))
-                            parameter.Value = setting.Value;
-                    }
-                    saved = target.SaveUnit(databaseUnit, true, false);
+                    var setting = (PPAttribute)row.Tag;
+                    var parameter = target.Parameters.FirstOrDefault(p => p.Name == setting.Name);
+                    if (parameter != null && editedParameters.Contains(setting.Name))
+                        parameter.Value = setting.Value;
                 }
+                return target.SaveUnit(databaseUnit, true, false);
+            });
+        }
+
+        // Runs a save with the wait cursor; false, and the user told, when it fails or throws.
+        private bool Save(Func<bool> save)
+        {
+            grid.EndEdit();
+            bool saved;
+            Cursor = Cursors.WaitCursor;
+            try
+            {
+                saved = save();
             }
             catch (Exception e)
             {
@@ -475,9 +470,14 @@ namespace eDLT
             if (!string.IsNullOrEmpty(serial)) SetParameterValue("SerialNumber", serial);
         }
 
+        private DataGridViewRow FindRow(string parameterName)
+        {
+            return grid.Rows.Cast<DataGridViewRow>().FirstOrDefault(r => ((PPAttribute)r.Tag).Name == parameterName);
+        }
+
         private void SetParameterValue(string name, string value)
         {
-            var row = grid.Rows.Cast<DataGridViewRow>().FirstOrDefault(r => ((PPAttribute)r.Tag).Name == name);
+            var row = FindRow(name);
             if (row != null)
                 row.Cells[1].Value = value;
         }
@@ -517,7 +517,7 @@ namespace eDLT
 
         private string ParameterValue(string name)
         {
-            var row = grid.Rows.Cast<DataGridViewRow>().FirstOrDefault(r => ((PPAttribute)r.Tag).Name == name);
+            var row = FindRow(name);
             return row == null ? null : Convert.ToString(row.Cells[1].Value);
         }
 
