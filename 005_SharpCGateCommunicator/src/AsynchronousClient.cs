@@ -329,8 +329,16 @@ namespace SharpCGateCommunicator
                 try
                 {
                     _sem.Wait();
-                    sslStream.BeginWrite(byteData, 0, byteData.Length, new AsyncCallback(SendCallback), tcpClient);
-                    sslStream.Flush();
+                    try
+                    {
+                        // Written synchronously: Mono's SslStream queues BeginWrite behind the pending BeginRead.
+                        sslStream.Write(byteData, 0, byteData.Length);
+                        sslStream.Flush();
+                    }
+                    finally
+                    {
+                        _sem.Release();
+                    }
                 }
                 catch (NotSupportedException ex)
                 {
@@ -430,15 +438,7 @@ namespace SharpCGateCommunicator
             try
             {
                 // Complete sending the data to the remote device.
-                if (sslStream != null)
-                {
-                    sslStream.EndWrite(ar);
-                    _sem.Release();
-                }
-                else
-                {
-                    tcpClient.Client.EndSend(ar);
-                }
+                tcpClient.Client.EndSend(ar);
 
                 // Signal that all bytes have been sent.
                 SendDone.Set();

@@ -464,8 +464,6 @@ namespace SharpCGateCommunicator
                 {
                     // Written synchronously: Mono's SslStream queues BeginWrite behind the pending BeginRead.
                     sslStream.Write(byteData, 0, byteData.Length);
-                    sem.Release();
-
                     sslStream.Flush();
                 }
                 catch (Exception e)
@@ -473,6 +471,10 @@ namespace SharpCGateCommunicator
                     Log.LogException(e);
 
                     throw;
+                }
+                finally
+                {
+                    sem.Release();
                 }
             }
             else

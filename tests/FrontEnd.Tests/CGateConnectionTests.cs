@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using CGateStandIn;
 using SharpCGateCommunicator;
@@ -252,14 +253,16 @@ namespace FrontEnd.Tests
             listener.Stop();
         }
 
-        [Fact]
-        public void AsynchronousClient_SendsAndReceivesOnThePlainPort()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task AsynchronousClient_SendsAndReceives(bool tls)
         {
-            // AsynchronousClient connects to the fixed plain port 20023 only (or to a stand-in already there).
+            // AsynchronousClient connects to the fixed ports 20023 and 20123 only (or to a stand-in already there).
             CGateServer server = new CGateServer(fixture.Server.ProjectFolder);
             try
             {
-                server.Start(20023, 0);
+                server.Start(20023, 20123);
             }
             catch (SocketException)
             {
@@ -274,15 +277,21 @@ namespace FrontEnd.Tests
                 client.ReceivedMessage += (sender, line) =>
                 {
                     lines.Add(line);
-                    if (line.StartsWith("[77] "))
+                    if (line.StartsWith("[7"))
                     {
                         answered.Set();
                     }
                 };
-                client.StartClient(false);
+                client.StartClient(tls);
                 client.Send("[77] get //HOME/254/p/11 Type");
                 Assert.True(answered.WaitOne(5000));
+                answered.Reset();
+                // The reply read, a read is pending again when the second command goes out.
+                Task send = Task.Run(() => client.Send("[78] get //HOME/254/p/10 Type"));
+                Assert.Same(send, await Task.WhenAny(send, Task.Delay(5000)));
+                Assert.True(answered.WaitOne(5000));
                 Assert.Contains("[77] 300 //HOME/254/p/11: Type=EDLT", lines);
+                Assert.Contains("[78] 300 //HOME/254/p/10: Type=EDLT", lines);
                 client.Disconnect();
             }
             finally
