@@ -1,8 +1,7 @@
 namespace CBusLogicModel
 {
     /// <summary>
-    /// One programming parameter of a unit, as C-Gate's pp get returns it. IsChanged tells
-    /// whether Value differs from the value last read from or written to C-Gate.
+    /// One programming parameter of a unit, as C-Gate's pp get returns it.
     /// </summary>
     public class PPAttribute
     {
@@ -10,27 +9,11 @@ namespace CBusLogicModel
         {
             Name = name;
             Value = value;
-            OriginalValue = value;
         }
 
         public string Name { get; private set; }
 
         public string Value { get; set; }
-
-        public string OriginalValue { get; private set; }
-
-        public bool IsChanged
-        {
-            get { return Value != OriginalValue; }
-        }
-
-        /// <summary>
-        /// Marks the current value as the one C-Gate holds.
-        /// </summary>
-        public void AcceptChanges()
-        {
-            OriginalValue = Value;
-        }
 
         public override string ToString()
         {

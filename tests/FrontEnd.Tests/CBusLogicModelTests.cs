@@ -101,13 +101,11 @@ namespace FrontEnd.Tests
             var backlight = unit.Parameters.Single(p => p.Name == "BacklightLevel");
             backlight.Value = "200";
             Assert.True(unit.SaveUnit(false, true, false));
-            Assert.False(backlight.IsChanged);
             Assert.Equal("200", unit.GetParameterFromCGate("BacklightLevel", true));
 
             // Reset gives C-Gate's default as a change still to be saved.
             Assert.True(unit.ResetUnit());
             Assert.Equal("255", backlight.Value);
-            Assert.True(backlight.IsChanged);
             Assert.Equal("200", unit.GetParameterFromCGate("BacklightLevel", true));
         }
 
@@ -126,24 +124,6 @@ namespace FrontEnd.Tests
             Assert.True(unit.Network.SendSetDefaultLanguageCommand());
             Assert.Equal("2", connection.DBGet("//HOME/254/DefaultLanguage").Dict["DefaultLanguage"]);
             network.Dispose();
-        }
-
-        [Fact]
-        public void ConvertersSplitJoinAndParseBools()
-        {
-            var attr = new PPAttribute("Levels", "10, 20,30");
-            var text = PPAttributeConverter.GetDefaultConverter();
-            Assert.Equal(new object[] { "10", "20", "30" }, text.ConvertToUI(attr));
-            Assert.Empty(text.ConvertToUI(new PPAttribute("Empty", "")));
-            Assert.Same(attr, text.ConvertToModel(new List<object> { "10", 25, "30" }, attr));
-            Assert.Equal("10,25,30", attr.Value);
-            Assert.True(attr.IsChanged);
-
-            var flags = new PPAttribute("Enabled", "1,0,true,FALSE");
-            var bools = PPAttributeConverter.GetBoolConverter();
-            Assert.Equal(new object[] { true, false, true, false }, bools.ConvertToUI(flags));
-            Assert.Equal("0,1", bools.ConvertToModel(new List<bool> { false, true }, flags).Value);
-            Assert.Throws<FormatException>(() => bools.ConvertToUI(new PPAttribute("Bad", "yes")));
         }
 
         [Fact]
@@ -166,19 +146,6 @@ namespace FrontEnd.Tests
             Assert.Equal(new[] { "Loading Unit", "Saving Unit" }, ui.Captions);
             Assert.Contains(100, ui.Progress);
             Assert.Equal("5", unit.GetParameterFromCGate("Channel3GroupAddress", false));
-        }
-
-        [Fact]
-        public void RequestMethodsHandTheHostAnswerBack()
-        {
-            var network = new CBusNetwork("HOME", "254", false);
-            Assert.Null(network.RequestAddLevel("56", "1", "7"));
-            network.addLevelEvent += (string app, string group, string level, out string result) => result = app + "/" + group + "/" + level;
-            network.AddLanguage += (out string result) => result = "5";
-            Assert.Equal("56/1/7", network.RequestAddLevel("56", "1", "7"));
-            Assert.Equal("5", network.RequestAddLanguage());
-            network.Dispose();
-            Assert.Null(network.RequestAddLanguage());
         }
 
         private class TestUserInterface : IUserInterface

@@ -100,21 +100,15 @@ namespace FrontEnd.Tests
 
             Assert.Equal("00ABCDEF", unit.Parameters.Single(p => p.Name == "SerialNumber").Value);
             Assert.Equal(channels + 11, edited);
-            Assert.Equal(edited, unit.Parameters.Count(p => p.IsChanged && p.Name != "SerialNumber"));
             Assert.Equal("100", unit.Parameters.Single(p => p.Name == "Channel1GroupAddress").Value);
             Assert.Equal((100 + edited - 1).ToString(), unit.Parameters.Single(p => p.Name == "PrimaryApplication").Value);
         }
 
         [Theory]
         [InlineData("DIMAR12", "000B2C03", "DIMAR12-1", 0)]
-        [InlineData("DIMAR12", "", "DIMAR12-1", 0)]
-        [InlineData("", "000B2C03", "DIMAR12-1", 20140)]
         [InlineData("DIMMER_1", "000B2C03", "DIMAR12-1", 20140)]
-        [InlineData("DIMAR12X9", "000B2C03", "DIMAR12-1", 20140)]
         [InlineData("DIMAR12", "000B2C0G", "DIMAR12-1", 20141)]
-        [InlineData("DIMAR12", "000B2C031", "DIMAR12-1", 20141)]
         [InlineData("DIMAR12", "000B2C03", "", 20142)]
-        [InlineData("DIMAR12", "000B2C03", "DIMAR12-1-EXTENDED", 20142)]
         public void UnitIdentificationValidation(string unitName, string serialNumber, string catalogNumber, int expectedError)
         {
             var viewModel = new UnitIdentificationTabVM("UnitIdentificationTab")

@@ -190,15 +190,21 @@ namespace FrontEnd.Tests
             Assert.True(closed.CanExecute(2));
             Assert.Throws<ArgumentNullException>(() => new CommandBase(null));
         }
-            [Fact]
+
+        [Fact]
         public void PPAttributesFoundByNameAndConverted()
         {
             var pps = new List<PPAttribute> { new PPAttribute("Type", "DIMAR3"), new PPAttribute("Enable", "1, 0,1") };
             var enable = pps.GetByName("Enable");
             Assert.Equal(new object[] { "1", "0", "1" }, enable.ConvertToUI());
+            Assert.Empty(new PPAttribute("Empty", "").ConvertToUI());
+            Assert.Equal("10,25", enable.ConvertToModel(new List<object> { "10", 25 }, PPAttributeConverter.GetDefaultConverter()).Value);
             Assert.Equal("0,1", enable.ConvertToModel(new List<bool> { false, true }).Value);
             Assert.Equal("7", enable.ConvertToModel("7").Value);
-            Assert.Equal("1,0", enable.ConvertToModel(new List<object> { "true", false }, PPAttributeConverter.GetBoolConverter()).Value);
+            var bools = PPAttributeConverter.GetBoolConverter();
+            Assert.Equal("1,0", enable.ConvertToModel(new List<object> { "true", false }, bools).Value);
+            Assert.Equal(new object[] { true, false, true, false }, bools.ConvertToUI(new PPAttribute("Enabled", "1,0,true,FALSE")));
+            Assert.Throws<FormatException>(() => enable.ConvertToModel("yes", bools));
             Assert.Throws<InvalidOperationException>(() => pps.GetByName("Missing"));
         }
     }

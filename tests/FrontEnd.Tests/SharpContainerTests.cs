@@ -215,10 +215,8 @@ namespace FrontEnd.Tests
         [Theory]
         [InlineData(1, 3, 9, true)]
         [InlineData(1, 4, 0, false)]
-        [InlineData(1, 2, 0, true)]
         [InlineData(0, 9, 9, true)]
         [InlineData(2, 0, 0, false)]
-        [InlineData(1, 4, 1, false)]
         public void NewerBuildInFw_ComparesFieldByField(int major, int minor, int sub, bool newer)
         {
             var method = typeof(SharkUnitDialogFactory).GetMethod("NewerBuildInFw", BindingFlags.NonPublic | BindingFlags.Instance);

@@ -205,11 +205,6 @@ namespace CBusLogicModel.Units
                 }
             }
 
-            if (database || physical)
-            {
-                foreach (var attr in parameters)
-                    attr.AcceptChanges();
-            }
             LoadSaveProgress.Progress = 100;
             return true;
         }
