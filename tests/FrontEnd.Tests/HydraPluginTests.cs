@@ -85,16 +85,16 @@ namespace FrontEnd.Tests
             Assert.Equal("DIMAR" + channels + "-1", identification.CatalogNumber);
             var channelTab = (ParameterListTabVM)dict["ChannelsTab"];
             Assert.Equal(channels, channelTab.Parameters.Count);
-            Assert.Equal("1", channelTab.Parameters["Channel1GroupAddress"]);
-            Assert.Contains("Channel" + channels + "GroupAddress", channelTab.Parameters.Keys);
-            Assert.Equal("60", ((ParameterListTabVM)dict["StatusTab"]).Parameters["StatusReportInterval"]);
+            Assert.Equal("1", channelTab.Parameters.Single(p => p.Name == "Channel1GroupAddress").Value);
+            Assert.Contains(channelTab.Parameters, p => p.Name == "Channel" + channels + "GroupAddress");
+            Assert.Equal("60", ((ParameterListTabVM)dict["StatusTab"]).Parameters.Single(p => p.Name == "StatusReportInterval").Value);
 
-            // Edited values reach the unit's parameters
+            // Values edited as the tabs' text boxes edit them reach the unit's parameters
             identification.SerialNumber = "00ABCDEF";
             int edited = 0;
             foreach (var tab in dict.Values.OfType<ParameterListTabVM>())
-                foreach (var name in tab.Parameters.Keys.ToList())
-                    tab.Parameters[name] = (100 + edited++).ToString();
+                foreach (var parameter in tab.Parameters)
+                    parameter.Value = (100 + edited++).ToString();
             foreach (var mapper in mappers)
                 mapper.ToModel();
 

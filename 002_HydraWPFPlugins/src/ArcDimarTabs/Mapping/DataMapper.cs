@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using CBusLogicModel;
 using CBusLogicModel.Units.ArcDimmer;
 using MVVMBase;
@@ -110,15 +109,14 @@ namespace ArcDimarTabs.Mapping
         {
             var viewModel = new ViewModel.ParameterListTabVM(Name);
             foreach (var parameterName in ParameterNames)
-                viewModel.Parameters[parameterName] = GetParameter(parameterName);
+                viewModel.Parameters.Add(new PPAttribute(parameterName, GetParameter(parameterName)));
             return viewModel;
         }
 
         protected override void WriteViewModel(ViewModelBase viewModel)
         {
-            var parameters = ((ViewModel.ParameterListTabVM)viewModel).Parameters;
-            foreach (var parameterName in ParameterNames.Where(parameters.ContainsKey))
-                SetParameter(parameterName, parameters[parameterName]);
+            foreach (var parameter in ((ViewModel.ParameterListTabVM)viewModel).Parameters)
+                SetParameter(parameter.Name, parameter.Value);
         }
     }
 }
