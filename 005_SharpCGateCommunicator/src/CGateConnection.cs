@@ -497,14 +497,7 @@ namespace SharpCGateCommunicator
         {
             try
             {
-                if (sslStream != null)
-                {
-                    sslStream.EndWrite(ar);
-                }
-                else
-                {
-                    tcpClient.Client.EndSend(ar);
-                }
+                tcpClient.Client.EndSend(ar);
             }
             catch (Exception e)
             {
