@@ -18,18 +18,23 @@ namespace SharpLogger
             try
             {
                 Byte[] inputByteArray;
-                var TPDES = new TripleDESCryptoServiceProvider();
-                var hashMD5 = new MD5CryptoServiceProvider();
-                string key = strKey;
-                byte[] keyArray = hashMD5.ComputeHash(Encoding.ASCII.GetBytes(key));
-                TPDES.Key = keyArray;
-                TPDES.Mode = CipherMode.ECB;
-                inputByteArray = Convert.FromBase64String(strEncrypted);
+                using (var TPDES = new TripleDESCryptoServiceProvider())
+                using (var hashMD5 = new MD5CryptoServiceProvider())
+                {
+                    string key = strKey;
+                    byte[] keyArray = hashMD5.ComputeHash(Encoding.ASCII.GetBytes(key));
+                    TPDES.Key = keyArray;
+                    TPDES.Mode = CipherMode.ECB;
+                    inputByteArray = Convert.FromBase64String(strEncrypted);
 
-                string DecryptedVal =
-                    Encoding.Unicode.GetString(
-                        TPDES.CreateDecryptor().TransformFinalBlock(inputByteArray, 0, inputByteArray.Length));
-                return DecryptedVal;
+                    using (ICryptoTransform decryptor = TPDES.CreateDecryptor())
+                    {
+                        string DecryptedVal =
+                            Encoding.Unicode.GetString(
+                                decryptor.TransformFinalBlock(inputByteArray, 0, inputByteArray.Length));
+                        return DecryptedVal;
+                    }
+                }
             }
             catch (Exception e)
             {
@@ -68,19 +73,36 @@ namespace SharpLogger
         {
             try
             {
-                var TPDES = new TripleDESCryptoServiceProvider();
-                var hashMD5 = new MD5CryptoServiceProvider();
-                string key = strKey;
-                byte[] TPDESKey = hashMD5.ComputeHash(Encoding.ASCII.GetBytes(key));
-                TPDES.Key = TPDESKey;
-                TPDES.Mode = CipherMode.ECB;
-                byte[] myEncryptedArray = Encoding.Unicode.GetBytes(strToEncrypt);
-                return Convert.ToBase64String(TPDES.CreateEncryptor().TransformFinalBlock(myEncryptedArray, 0,
-                    myEncryptedArray.Length));
+                using (var TPDES = new TripleDESCryptoServiceProvider())
+                using (var hashMD5 = new MD5CryptoServiceProvider())
+                {
+                    string key = strKey;
+                    byte[] TPDESKey = hashMD5.ComputeHash(Encoding.ASCII.GetBytes(key));
+                    TPDES.Key = TPDESKey;
+                    TPDES.Mode = CipherMode.ECB;
+                    byte[] myEncryptedArray = Encoding.Unicode.GetBytes(strToEncrypt);
+                    using (ICryptoTransform encryptor = TPDES.CreateEncryptor())
+                    {
+                        return Convert.ToBase64String(encryptor.TransformFinalBlock(myEncryptedArray, 0,
+                            myEncryptedArray.Length));
+                    }
+                }
             }
             catch (Exception e)
             {
-                Log.Error("-NotEncrypted-Error in EncryptBlock. Exception:" + e.ToString());
+                // Log.Error encrypts its line too: when that fails as well, the failure is not reported again.
+                if (!reportingEncryptError)
+                {
+                    reportingEncryptError = true;
+                    try
+                    {
+                        Log.Error("-NotEncrypted-Error in EncryptBlock. Exception:" + e.ToString());
+                    }
+                    finally
+                    {
+                        reportingEncryptError = false;
+                    }
+                }
                 return "Wrong Input passed to EncryptBlock. The input is: " + strToEncrypt + " and the ec is " +
                        e.Message;
             }
@@ -88,5 +110,8 @@ namespace SharpLogger
 
 
         public static int BlockLength = 256;
+
+        [ThreadStatic]
+        private static bool reportingEncryptError;
     }
 }

@@ -70,15 +70,15 @@ namespace SharpLogger
         }
 
         /// <summary>
-        /// Logs a message and exception at fatal level.
+        /// Logs a message and exception at debug level.
         /// </summary>
         /// <param name="message">The message object.</param>
         /// <param name="exception">The exception.</param>
         public static void Debug(Object message, Exception exception)
         {
-            if (DebugLog.IsFatalEnabled)
+            if (DebugLog.IsDebugEnabled)
             {
-                DebugLog.Fatal(message, exception);
+                DebugLog.Debug(message, exception);
             }
         }
 
@@ -116,15 +116,15 @@ namespace SharpLogger
         }
 
         /// <summary>
-        /// Logs a message and exception at fatal level.
+        /// Logs a message and exception at error level.
         /// </summary>
         /// <param name="message">The message object.</param>
         /// <param name="exception">The exception.</param>
         public static void Error(Object message, Exception exception)
         {
-            if (DebugLog.IsFatalEnabled)
+            if (DebugLog.IsErrorEnabled)
             {
-                DebugLog.Fatal(message, exception);
+                DebugLog.Error(message, exception);
             }
         }
 
@@ -206,15 +206,15 @@ namespace SharpLogger
         }
 
         /// <summary>
-        /// Logs a message and exception at fatal level.
+        /// Logs a message and exception at info level.
         /// </summary>
         /// <param name="message">The message object.</param>
         /// <param name="exception">The exception.</param>
         public static void Info(Object message, Exception exception)
         {
-            if (DebugLog.IsFatalEnabled)
+            if (DebugLog.IsInfoEnabled)
             {
-                DebugLog.Fatal(message, exception);
+                DebugLog.Info(message, exception);
             }
         }
 
@@ -265,15 +265,15 @@ namespace SharpLogger
         }
 
         /// <summary>
-        /// Logs a message and exception at fatal level.
+        /// Logs a message and exception at warn level.
         /// </summary>
         /// <param name="message">The message object.</param>
         /// <param name="exception">The exception.</param>
         public static void Warn(Object message, Exception exception)
         {
-            if (DebugLog.IsFatalEnabled)
+            if (DebugLog.IsWarnEnabled)
             {
-                DebugLog.Fatal(message, exception);
+                DebugLog.Warn(message, exception);
             }
         }
     }
