@@ -29,13 +29,13 @@ namespace TKLogService
     [StructLayout(LayoutKind.Sequential)]
     public struct ServiceStatus
     {
-        public long dwServiceType;
+        public int dwServiceType;
         public ServiceState dwCurrentState;
-        public long dwControlsAccepted;
-        public long dwWin32ExitCode;
-        public long dwServiceSpecificExitCode;
-        public long dwCheckPoint;
-        public long dwWaitHint;
+        public int dwControlsAccepted;
+        public int dwWin32ExitCode;
+        public int dwServiceSpecificExitCode;
+        public int dwCheckPoint;
+        public int dwWaitHint;
     };
 
     #endregion
@@ -78,6 +78,10 @@ namespace TKLogService
             SetServiceStatus(this.ServiceHandle, ref serviceStatus);
 
             UDPServerLog.Debug("In OnStart");
+
+            // Set the stopListen flag to off which is set to on when
+            // RequestListenStop is called
+            _stopListen = false;
 
             // Start a child thread to listen on UDP port which waiting for receiving the log data.
             _listenThread = new Thread(Listen);
@@ -174,10 +178,6 @@ namespace TKLogService
         /// </summary>
         private void Listen()
         {
-            // Set the stopListen flag to off which is set to on when
-            // RequestListenStop is called
-            _stopListen = false;
-
             // Construct an IP and UDP terminator at port udpPORT
             _ipep = new IPEndPoint(IPAddress.Any, udpPORT);
 
@@ -209,6 +209,8 @@ namespace TKLogService
                     eventLog1.WriteEntry("The following error occurred when processing the received data:\n" + ex.Message, EventLogEntryType.Error);
                 }
             }
+            // A stop requested before the socket was made closed nothing: close it here
+            _newsock.Close();
             UDPServerLog.Debug("Listening thread stopped.");
             eventLog1.WriteEntry("Logging thread stopped.", EventLogEntryType.Information);
         }
