@@ -29,6 +29,10 @@ namespace HydraWPFPlugins
         // MVC模式Controller
         private CBusLogicModel.Units.ArcDimmer.ArcDimmerUnitController _unitController;
 
+        // The unit's network and the handler that refreshes the tabs; removed when the dialog closes or opens again
+        private CBusLogicModel.CBusNetwork _refreshNetwork;
+        private System.ComponentModel.PropertyChangedEventHandler _refreshHandler;
+
         #endregion
 
         #region Construction
@@ -114,8 +118,10 @@ namespace HydraWPFPlugins
             // 要求立刻刷新，不然控件的ItemsSource更新不及时，导致语言的ElementName绑定时找不到该Items控件
             var network3 = unit.Network as CBusLogicModel.CBusNetwork;
             // The refresh handler is attached only when the unit's network is a CBusNetwork.
+            RemoveRefreshHandler();
+            _refreshNetwork = network3;
             if (network3 != null)
-                network3.PropertyChanged += (sender, args) =>
+                network3.PropertyChanged += _refreshHandler = (sender, args) =>
                 {
                     // Only changes to Applications trigger a refresh; every other property change
                     // is ignored.
@@ -161,12 +167,14 @@ namespace HydraWPFPlugins
             //Model数据映射到ViewModel)
             try
             {
-                // Any exception from loading is discarded so that the dialog still opens, even if
-                // some mappers did not load.
+                // The dialog still opens when some mappers did not load, but read-only, so that
+                // the partly loaded data is not saved back to the unit.
                 this.ReLoadData();
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                SharpLogger.Log.LogException(e);
+                this.SavingEnabled = false;
             }
 
             //窗体载入数据模型
@@ -204,8 +212,16 @@ namespace HydraWPFPlugins
         /// </summary>
         public bool OnCloseUnitDialog()
         {
-            // Nothing to release, so closing is always allowed.
+            // The network may outlive the dialog: its refresh handler is removed. Closing is always allowed.
+            RemoveRefreshHandler();
             return true;
+        }
+
+        private void RemoveRefreshHandler()
+        {
+            if (_refreshNetwork != null)
+                _refreshNetwork.PropertyChanged -= _refreshHandler;
+            _refreshNetwork = null;
         }
 
         #region 控制窗口按扭状态
@@ -310,11 +326,16 @@ namespace HydraWPFPlugins
             // 不能使用IgnoreBroadcast = true Or ToModel，因为有部分控件绑定的不是ViewModel属性
             this._dictVM["LoadingData"] = true;
 
-            // Mappers load in list order. LoadingData stays true for the whole pass.
-            foreach (var mapper in _mappers)
-                mapper.FromModel();
-
-            this._dictVM["LoadingData"] = false;
+            // Mappers load in list order. LoadingData stays true for the whole pass, also when a mapper throws.
+            try
+            {
+                foreach (var mapper in _mappers)
+                    mapper.FromModel();
+            }
+            finally
+            {
+                this._dictVM["LoadingData"] = false;
+            }
         }
 
         //ViewModel数据映射到Model
