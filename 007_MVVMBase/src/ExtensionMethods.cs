@@ -59,7 +59,7 @@ namespace MVVMBase
         public static Dictionary<string, string> KeyValue2Dict(this string source, char sep1 = ';', char sep2 = '=', bool upperCase = true)
         {
             // Example: "a=1;b=2" gives A=1 and B=2. Only keys are upper-cased, and a repeated key
-            // keeps its last value. A leading segment with no '=' is dropped, and a trailing key
+            // keeps its last value. A segment with no '=' is dropped, and a trailing key
             // with an empty value is not stored.
             if (source == null) return null;
             var sb = new System.Text.StringBuilder();
@@ -82,7 +82,10 @@ namespace MVVMBase
                         tag = tag.ToUpper();
                 }
                 else if (tag.Length > 0)
+                {
                     rsl[tag] = sb.ToString();
+                    tag = "";
+                }
                 sb.Clear();
             }
 

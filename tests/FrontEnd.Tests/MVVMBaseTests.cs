@@ -125,7 +125,7 @@ namespace FrontEnd.Tests
             dict.Remove("missing");
             dict.Remove("a");
             dict.Clear();
-            Assert.Equal(new[] { "Count", "Keys", "Values", "Add",
+            Assert.Equal(new[] { "Count", "Keys", "Values", "Item[]", "Add",
                                  "Replace", "Values", "Item[]",
                                  "Count", "Keys", "Values", "Item[]", "Remove",
                                  "Count", "Keys", "Values", "Item[]", "Reset" }, log);

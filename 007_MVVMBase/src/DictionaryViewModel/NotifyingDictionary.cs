@@ -70,7 +70,7 @@ namespace MVVMBase.DictionaryViewModel
             List<object> container = null;
             if(SubscribeSpec.TryGetValue(propertyName, out container))
             {
-                container = container ?? new List<object>();
+                container = container ?? (SubscribeSpec[propertyName] = new List<object>());
                 container.Add(listener);
             }
             else

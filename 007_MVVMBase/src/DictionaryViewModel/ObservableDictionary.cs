@@ -21,6 +21,12 @@ namespace MVVMBase.DictionaryViewModel
         /// </summary>
         public ObservableDictionary() { }
 
+        /// <summary>
+        /// Deserializes the entries that the Dictionary serialized.
+        /// </summary>
+        protected ObservableDictionary(System.Runtime.Serialization.SerializationInfo info,
+            System.Runtime.Serialization.StreamingContext context) : base(info, context) { }
+
         #endregion
         #region Constants
         /// <summary>
@@ -220,6 +226,7 @@ namespace MVVMBase.DictionaryViewModel
             OnPropertyChanged(CountString);
             OnPropertyChanged(KeyString);
             OnPropertyChanged(ValueString);
+            OnPropertyChanged(IndexerName);
             OnCollectionAdd(new KeyValuePair<T, V>(key, value));
         }
 
