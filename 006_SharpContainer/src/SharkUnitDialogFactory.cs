@@ -142,10 +142,13 @@ namespace SharpContainer
                     unitForm.CleanUpResources();
                     UnitForms.Clear();
                     OpenedUnitCaptions.Clear();
-                    // The networks are disposed before the list is cleared. The next GetNetwork
-                    // call will then build a new network instead of returning a disposed one.
+                    // The networks are disposed, and no longer refreshed, before the list is cleared.
+                    // The next GetNetwork call will then build a new network instead of returning a disposed one.
                     foreach (var cbNetwork in loadedCBusNetworks)
+                    {
+                        NetworkRefreshEvent -= cbNetwork.RefreshData;
                         cbNetwork.Dispose();
+                    }
                     loadedCBusNetworks.Clear();
                     unitForm.Dispose();
                 }
@@ -254,9 +257,9 @@ namespace SharpContainer
             Cursor.Current = Cursors.WaitCursor;
 
             var newcbNetwork = GetNetwork(projectName, networkAddress);
-            // The refresh handler is subscribed on every call, even when GetNetwork returns a
-            // cached network. The same network can therefore be refreshed several times by one
-            // UpdateDatabase call.
+            // A cached network may hold these handlers from an earlier dialog: they are taken off
+            // first, so that each is subscribed once.
+            RemoveNetworkHandlers(newcbNetwork, true, false);
             NetworkRefreshEvent += newcbNetwork.RefreshData;
             newcbNetwork.SetDefaultLanguage += FrmKeyUnitSetDefaultLanguageRequest;
             newcbNetwork.AddLanguage += FrmKeyUnitAddLanguageRequest;
@@ -269,6 +272,7 @@ namespace SharpContainer
             var toolkit = new LabelsMain(newcbNetwork, true);
     
             toolkit.ShowDialog();
+            toolkit.Dispose();
 
             Cursor.Current = Cursors.Default;
 
@@ -297,6 +301,7 @@ namespace SharpContainer
             Cursor.Current = Cursors.WaitCursor;
 
             var newcbNetwork = GetNetwork(projectName, networkAddress);
+            RemoveNetworkHandlers(newcbNetwork, true, false);
             NetworkRefreshEvent += newcbNetwork.RefreshData;
             newcbNetwork.SetDefaultLanguage += FrmKeyUnitSetDefaultLanguageRequest;
             newcbNetwork.AddLanguage += FrmKeyUnitAddLanguageRequest;
@@ -339,6 +344,7 @@ namespace SharpContainer
             Cursor.Current = Cursors.WaitCursor;
 
             var newcbNetwork = GetNetwork(projectName, networkAddress);
+            RemoveNetworkHandlers(newcbNetwork, true, false);
             NetworkRefreshEvent += newcbNetwork.RefreshData;
             newcbNetwork.SetDefaultLanguage += FrmKeyUnitSetDefaultLanguageRequest;
             newcbNetwork.AddLanguage += FrmKeyUnitAddLanguageRequest;
@@ -387,6 +393,7 @@ namespace SharpContainer
                 Cursor.Current = Cursors.WaitCursor;
 
                 var newcbNetwork = GetNetwork(projectName, networkAddress);
+                RemoveNetworkHandlers(newcbNetwork, true, true);
                 NetworkRefreshEvent += newcbNetwork.RefreshData;
                 newcbNetwork.addApplicationEvent += FrmKeyUnitAddApplicationDialogRequest;
                 newcbNetwork.editApplicationEvent += FrmKeyUnitEditApplicationDialogRequest;
@@ -443,6 +450,7 @@ namespace SharpContainer
                 Cursor.Current = Cursors.WaitCursor;
 
                 var newcbNetwork = GetNetwork(projectName, networkAddress);
+                RemoveNetworkHandlers(newcbNetwork, true, true);
                 NetworkRefreshEvent += newcbNetwork.RefreshData;
                 newcbNetwork.addApplicationEvent += FrmKeyUnitAddApplicationDialogRequest;
                 newcbNetwork.editApplicationEvent += FrmKeyUnitEditApplicationDialogRequest;
@@ -548,6 +556,9 @@ namespace SharpContainer
                 dummyForm.Controls.Add(unitForm);
                 unitForm.Visible = true;
                 dummyForm.ShowDialog(delphiMainWindow);
+                // The unit form stays registered until CloseDialog; only the container is released.
+                dummyForm.Controls.Remove(unitForm);
+                dummyForm.Dispose();
             }
         }
 
@@ -556,17 +567,17 @@ namespace SharpContainer
             // Progress is shown as two phases that share one bar. Load progress is scaled by
             // currenPart, then save progress is scaled by nextPart and offset by startValue.
             // Example for a database unit: load at 100 shows 15, save at 50 shows 50*0.85+15 = 57.
-            // For a non-database unit, load at 100 shows 85 and save at 100 shows 110, so the
-            // value sent can exceed 100.
+            // For a non-database unit, load at 100 shows 85 and save at 100 shows 100.
             var startValue = databaseUnit ? 15 : 85; //start from 15% for initial labels, 85% for initial DLTs
             var currenPart = databaseUnit ? .15F : .85F;  //currently 15% for initial labels, 85% for initial DLTs
-            var nextPart = databaseUnit ? .85F : .25F; //next 85% for saving labels, 25% for saving DLTs (for further saving)
+            var nextPart = databaseUnit ? .85F : .15F; //next 85% for saving labels, 15% for saving DLTs (for further saving)
             var lastVal = 0;
 
             unitLoadCompleted = false;
             unitSaveCompleted = false;
             var newcbNetwork = GetNetwork(projectName, networkAddress);
             #region setup
+            RemoveNetworkHandlers(newcbNetwork, false, true);
             newcbNetwork.addApplicationEvent += FrmKeyUnitAddApplicationDialogRequest;
             newcbNetwork.editApplicationEvent += FrmKeyUnitEditApplicationDialogRequest;
             newcbNetwork.addGroupEvent += FrmKeyUnitAddGroupDialogRequest;
@@ -1057,9 +1068,7 @@ namespace SharpContainer
                 {
                     Log.LogException(e);
                     WinUtil.FindAndMoveMsgBox("Fatal Error");
-                    // The escaped "\\n" shows a backslash and the letter n in the message, not a
-                    // line break.
-                    MessageBox.Show("Error Triggering Add Language Event \\n" + e.Message, "Fatal Error");
+                    MessageBox.Show("Error Triggering Add Language Event \n" + e.Message, "Fatal Error");
                 }
             }
         }
@@ -1069,8 +1078,8 @@ namespace SharpContainer
 
         /// <summary>
         /// One network is cached per network address, and the project name of a cached network is
-        /// not compared. Each dialog call that reuses a cached network adds its handlers again, so
-        /// a repeated call can make that network raise the same host event more than once.
+        /// not compared. A dialog call that reuses a cached network first takes off the handlers
+        /// it adds (RemoveNetworkHandlers), so the network raises each host event once.
         /// </summary>
         private CBusNetwork GetNetwork(string strProject, string strNetworkAddress, bool bIncludeImages = true)
         {
@@ -1080,6 +1089,29 @@ namespace SharpContainer
             var newcbNetwork = new CBusNetwork(strProject, strNetworkAddress, bIncludeImages);
             loadedCBusNetworks.Add(newcbNetwork);
             return newcbNetwork;
+        }
+
+        /// <summary>
+        /// Takes this factory's handlers off a network: the refresh handler when asked, the label,
+        /// language and help requests, and the add/edit requests of the unit dialogs when asked.
+        /// </summary>
+        private void RemoveNetworkHandlers(CBusNetwork cbNetwork, bool refresh, bool unitRequests)
+        {
+            if (refresh)
+                NetworkRefreshEvent -= cbNetwork.RefreshData;
+            cbNetwork.SetDefaultLanguage -= FrmKeyUnitSetDefaultLanguageRequest;
+            cbNetwork.AddLanguage -= FrmKeyUnitAddLanguageRequest;
+            cbNetwork.dynamicLabelDialogRequest -= FrmKeyUnitDynamiclabelDialogRequest;
+            cbNetwork.dynamicLabelDialogHiddenRequest -= FrmKeyUnitDynamiclabelHiddenDialogRequest;
+            cbNetwork.dynamicLabelDialogWithoutTextRequest -= FrmKeyUnitDynamiclabelDialogWithoutTextRequest;
+            cbNetwork.showHelp -= FrmKeyUnitShowHelpRequest;
+            if (!unitRequests) return;
+            cbNetwork.addApplicationEvent -= FrmKeyUnitAddApplicationDialogRequest;
+            cbNetwork.editApplicationEvent -= FrmKeyUnitEditApplicationDialogRequest;
+            cbNetwork.addGroupEvent -= FrmKeyUnitAddGroupDialogRequest;
+            cbNetwork.editGroupEvent -= FrmKeyUnitEditGroupDialogRequest;
+            cbNetwork.addLevelEvent -= FrmKeyUnitAddLevelDialogRequest;
+            cbNetwork.editLevelEvent -= FrmKeyUnitEditLevelDialogRequest;
         }
 
         private void LoadUnitThreadForTransfer()
@@ -1120,15 +1152,14 @@ namespace SharpContainer
                     var ver = firmwareVersion.Split('.');
 
                     // Each part starts at 99 so the check below can tell it was never read. A part
-                    // that fails to parse is set to 0 by int.TryParse, not left at 99, so "1.x.2"
-                    // gives minor 0 and still passes the check below.
+                    // that fails to parse is set back to 99, so "1.x.2" skips the check below.
                     int major = 99, minor = 99, sub = 99;
 
                     // If the parameter lookup returns null, the Split call throws. The catch below
                     // then reports a failed save and skips the save.
-                    if (ver.Count() > 0) { int.TryParse(ver[0].ToString(), out major); }
-                    if (ver.Count() > 1) { int.TryParse(ver[1].ToString(), out minor); }
-                    if (ver.Count() > 2) { int.TryParse(ver[2].ToString(), out sub); }
+                    if (ver.Count() > 0 && !int.TryParse(ver[0].ToString(), out major)) { major = 99; }
+                    if (ver.Count() > 1 && !int.TryParse(ver[1].ToString(), out minor)) { minor = 99; }
+                    if (ver.Count() > 2 && !int.TryParse(ver[2].ToString(), out sub)) { sub = 99; }
 
                     //check to see if there are major issues with this fw build
                     if (major != 99 && minor != 99 && sub != 99) //have to have a valid fw version to do this check...

@@ -121,6 +121,8 @@ namespace FrontEnd.Tests
                 factory.UpdateDatabase();
                 Assert.NotNull(network.FindGroup("56", "12"));
                 factory.CloseDialog("Unit 10");
+                // The closed dialog's disposed network is no longer refreshed.
+                Assert.Null(typeof(SharkUnitDialogFactory).GetField("NetworkRefreshEvent", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(factory));
             });
         }
 
@@ -162,7 +164,12 @@ namespace FrontEnd.Tests
                     barcode = "EDLT-8W";
                     serial = "000A1C99";
                 };
-                factory.AddLanguage += (out string language) => language = "3";
+                var languageAsked = 0;
+                factory.AddLanguage += (out string language) =>
+                {
+                    languageAsked++;
+                    language = "3";
+                };
                 factory.CreateUnitDialog("HOME", "254", "10", true, "127.0.0.1", port, "Unit 10", false, IntPtr.Zero);
                 PumpUntil(() => loaded);
                 var form = factory.UnitForms[0];
@@ -179,7 +186,11 @@ namespace FrontEnd.Tests
                 Assert.Equal("000A1C99", Cell(form, "SerialNumber").Value);
                 var network = Networks(factory)[0];
                 Assert.Equal("64", network.RequestAddLevel("56", "1", "128"));
+                // A label dialog on the same, cached network: the host is still asked once.
+                AsUser(() => OpenForm<LabelsMain>() != null, () => Click(OpenForm<LabelsMain>(), "btnClose"));
+                factory.CreateLabelDialog("HOME", "254", "56", "1", "127.0.0.1", port, IntPtr.Zero);
                 Assert.Equal("3", network.RequestAddLanguage());
+                Assert.Equal(1, languageAsked);
                 factory.CloseDialog("Unit 10");
             });
         }
