@@ -219,6 +219,10 @@ namespace SharpCGateCommunicator
                             strData = Encoding.UTF8.GetString(state.buffer, 0, bytesRead);
                             state.Sb.Append(strData);
                         }
+                        else
+                        {
+                            return; // the server closed the connection: no more data
+                        }
                     }
                     else if (client != null)
                     {
@@ -229,6 +233,10 @@ namespace SharpCGateCommunicator
                             // There might be more data, so store the data received so far.
                             strData = Encoding.UTF8.GetString(state.buffer, 0, bytesRead);
                             state.Sb.Append(strData);
+                        }
+                        else
+                        {
+                            return; // the server closed the connection: no more data
                         }
                     }
                     else

@@ -292,7 +292,7 @@ namespace SharpCGateCommunicator
 
         private bool ProcessOrWaitForTimeout()
         {
-            DateTime timeStarted = DateTime.Now;
+            DateTime lastChecked = DateTime.Now;
             this.TimePast = new TimeSpan(0);
             Log.Debug("Timeout for CmdID:" + this.CmdID + " is " + this.Timeout + "ms");
             while (this.TimePast.TotalMilliseconds < this.Timeout)
@@ -320,8 +320,13 @@ namespace SharpCGateCommunicator
                     return true;
                 }
                 Thread.Sleep(1);
-                TimeSpan timeOut = DateTime.Now - timeStarted;
-                this.TimePast = timeOut;
+                // Only the time since the last check is added, so a reset to 0 by an intermediate reply line holds.
+                DateTime now = DateTime.Now;
+                lock (lockResetTime)
+                {
+                    timePast += now - lastChecked;
+                }
+                lastChecked = now;
             }
 
             Log.Debug("CmdID:" + this.CmdID + " waiting for rsp is timeout!");

@@ -289,7 +289,16 @@ namespace SharpCGateCommunicator
 
             while (pos >= 0)
             {
-                ProcessOneLineRsp(RspCurLine.Substring(0, pos));
+                try
+                {
+                    ProcessOneLineRsp(RspCurLine.Substring(0, pos));
+                }
+                catch (Exception e)
+                {
+                    // A line that cannot be processed (or a callback that throws) is logged and
+                    // skipped; the lines after it, and the next reads, are still processed.
+                    Log.LogException(e);
+                }
                 RspCurLine = RspCurLine.Substring(pos + 2);
                 pos = RspCurLine.IndexOf("\r\n", StringComparison.Ordinal);
             }
@@ -488,6 +497,8 @@ namespace SharpCGateCommunicator
                 {
                     Log.LogException(e);
 
+                    // SendCallback, which releases the semaphore, will not run.
+                    sem.Release();
                     throw;
                 }
             }
@@ -808,8 +819,13 @@ namespace SharpCGateCommunicator
                     byte[] imageBytes = Convert.FromBase64String(base64String);
                     MemoryStream ms = new MemoryStream(imageBytes, 0, imageBytes.Length);
 
-                    // Convert byte[] to Image
-                    Image image = Image.FromStream(ms);
+                    // Convert byte[] to Image: a copy, as an image read from a stream needs that
+                    // stream for as long as it lives, and ms is closed below.
+                    Image image;
+                    using (Image streamed = Image.FromStream(ms))
+                    {
+                        image = new Bitmap(streamed);
+                    }
                     string strImgName = strImg.Split('.')[0];
                     projectImages.Add(new System.Collections.Generic.KeyValuePair<string, Image>(strImgName.Substring(strImgName.Length - 4), image));
                     ms.Dispose();

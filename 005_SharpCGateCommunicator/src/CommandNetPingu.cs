@@ -38,11 +38,12 @@ namespace SharpCGateCommunicator
                         Rsp.Result.Status = ResultStatus.Succ;
 
                         // The result is read from the lines under 302 and joined, then split at
-                        // "=". With no "=", pingArr[1] throws IndexOutOfRangeException; with more
-                        // than one "=", only the first two parts are kept.
+                        // "=". With no 302 line or no "=", nothing is added; with more than one
+                        // "=", only the first two parts are kept.
                         var pingInfo = Rsp.GetRspStrList(302);
-                        var pingArr = CatString(pingInfo).Split('=');
-                        Rsp.Result.Dict.Add(pingArr[0], pingArr[1]);
+                        var pingArr = (CatString(pingInfo) ?? "").Split('=');
+                        if (pingArr.Length > 1)
+                            Rsp.Result.Dict.Add(pingArr[0], pingArr[1]);
                     }
                     break;
                 default:

@@ -55,7 +55,7 @@ namespace FrontEnd.Tests
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
-        public void ConnectTagsTheSession_NoOpAndSessions(bool tls)
+        public async Task ConnectTagsTheSession_NoOpAndSessions(bool tls)
         {
             CGateConnection connection = Connect(tls);
             Assert.True(connection.Connected);
@@ -66,6 +66,13 @@ namespace FrontEnd.Tests
             AssertFailed(connection.TagSessionId(""), "400");
             connection.Disconnect();
             Assert.False(connection.Connected);
+            // A send on the closed connection fails, and leaves the line free for the next one.
+            for (int i = 0; i < 2; i++)
+            {
+                Task send = Task.Run(() => connection.Send("[1] noop"));
+                Assert.Same(send, await Task.WhenAny(send, Task.Delay(5000)));
+                Assert.True(send.IsFaulted);
+            }
         }
 
         [Fact]
@@ -208,9 +215,10 @@ namespace FrontEnd.Tests
         }
 
         [Fact]
-        public void SyncTimeout_RetriesThenSendsStop()
+        public void SyncTimeout_RetriesThenSendsStop_RepliesTheStandInNeverGives()
         {
-            // Answers the session tag only; every other line is recorded and left unanswered.
+            // Answers the session tag, a noop, a group 2 get slowly, a ping without its 302 line and a group 3
+            // get with a cut line; every other line is recorded and left unanswered.
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             List<string> received = new List<string>();
@@ -228,10 +236,29 @@ namespace FrontEnd.Tests
                             received.Add(line);
                         }
 
-                        if (line.Contains("session_id tag"))
+                        string id = line.Substring(2, line.IndexOf(']') - 1);
+                        Action<string> reply = text =>
                         {
-                            byte[] reply = System.Text.Encoding.ASCII.GetBytes(line.Substring(2, line.IndexOf(']') - 1) + " 200 OK.\r\n");
-                            stream.Write(reply, 0, reply.Length);
+                            byte[] data = System.Text.Encoding.ASCII.GetBytes(id + text + "\r\n");
+                            stream.Write(data, 0, data.Length);
+                        };
+                        if (line.Contains("session_id tag") || line.Contains("noop") || line.Contains("NET PINGU"))
+                        {
+                            reply(" 200 OK.");
+                        }
+                        else if (line.Contains("get //HOME/254/56/2 level"))
+                        {
+                            // Each line comes before the 300 ms timeout, all of them after it.
+                            for (int i = 0; i < 4; i++)
+                            {
+                                reply(" 300-//HOME/254/56/2: step" + i + "=" + i);
+                                Thread.Sleep(150);
+                            }
+                            reply(" 300 //HOME/254/56/2: level=9");
+                        }
+                        else if (line.Contains("get //HOME/254/56/3 level"))
+                        {
+                            reply(" 20");
                         }
                     }
                 }
@@ -248,6 +275,13 @@ namespace FrontEnd.Tests
                 Assert.Equal(2, received.Count(l => l.Contains("] get //HOME/254/56/1 level")));
                 Assert.Equal(2, received.Count(l => l.Contains("] stop ")));
             }
+
+            // Intermediate lines restart the timeout.
+            Assert.Equal(ResultStatus.Succ, connection.Get("//HOME/254/56/2", "level", 300).Status);
+            Assert.Equal(ResultStatus.Succ, connection.NetPingu("HOME", "254/10").Status);
+            // A line too short to read is skipped: the connection goes on receiving.
+            Assert.Equal(ResultStatus.Timeout, connection.Get("//HOME/254/56/3", "level", 300).Status);
+            Assert.Equal(ResultStatus.Succ, connection.NoOp().Status);
 
             connection.Disconnect();
             listener.Stop();
