@@ -249,10 +249,10 @@ namespace FrontEnd.Tests
                         else if (line.Contains("get //HOME/254/56/2 level"))
                         {
                             // Each line comes before the 300 ms timeout, all of them after it.
-                            for (int i = 0; i < 4; i++)
+                            for (int i = 0; i < 5; i++)
                             {
                                 reply(" 300-//HOME/254/56/2: step" + i + "=" + i);
-                                Thread.Sleep(150);
+                                Thread.Sleep(100);
                             }
                             reply(" 300 //HOME/254/56/2: level=9");
                         }
