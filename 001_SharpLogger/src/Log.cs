@@ -79,7 +79,7 @@ namespace SharpLogger
         {
             range = range * 1000;
 
-            int _bytesLen = filebytes.Length - 0;
+            int _bytesLen = filebytes.Length;
 
             int _size = 0;
 
