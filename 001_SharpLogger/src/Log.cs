@@ -75,11 +75,11 @@ namespace SharpLogger
             }
         }
 
-        private static ArrayList split(byte[] filebytes, int range)
+        private static ArrayList split(byte[] bytes, int range)
         {
             range = range * 1000;
 
-            int _bytesLen = filebytes.Length;
+            int _bytesLen = bytes.Length;
 
             int _size = 0;
 
@@ -88,15 +88,15 @@ namespace SharpLogger
             while (_bytesLen > 0)
             {
 
-                byte[] _fileBytes = new byte[Math.Min(_bytesLen, range)];
+                byte[] _chunk = new byte[Math.Min(_bytesLen, range)];
 
-                Array.Copy(filebytes, _size, _fileBytes, 0, _fileBytes.Length);
+                Array.Copy(bytes, _size, _chunk, 0, _chunk.Length);
 
-                _list.Add(_fileBytes);
+                _list.Add(_chunk);
 
-                _size += _fileBytes.Length;
+                _size += _chunk.Length;
 
-                _bytesLen = filebytes.Length - _size;
+                _bytesLen = bytes.Length - _size;
             }
             return _list;
         }
