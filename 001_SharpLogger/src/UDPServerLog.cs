@@ -22,11 +22,11 @@ namespace SharpLogger
         {
             Hierarchy hierarchy = (Hierarchy)log4net.LogManager.GetRepository();
 
-            foreach (IAppender pender in hierarchy.Root.Appenders)
+            foreach (IAppender appender in hierarchy.Root.Appenders)
             {
-                if (pender is RollingFileAppender)
+                if (appender is RollingFileAppender)
                 {
-                    FileAppender fileAppender = (FileAppender)pender;
+                    FileAppender fileAppender = (FileAppender)appender;
                     fileAppender.ActivateOptions();
                     break;
                 }
