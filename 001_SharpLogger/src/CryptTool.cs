@@ -80,11 +80,11 @@ namespace SharpLogger
                     byte[] TPDESKey = hashMD5.ComputeHash(Encoding.ASCII.GetBytes(key));
                     TPDES.Key = TPDESKey;
                     TPDES.Mode = CipherMode.ECB;
-                    byte[] myEncryptedArray = Encoding.Unicode.GetBytes(strToEncrypt);
+                    byte[] bytesToEncrypt = Encoding.Unicode.GetBytes(strToEncrypt);
                     using (ICryptoTransform encryptor = TPDES.CreateEncryptor())
                     {
-                        return Convert.ToBase64String(encryptor.TransformFinalBlock(myEncryptedArray, 0,
-                            myEncryptedArray.Length));
+                        return Convert.ToBase64String(encryptor.TransformFinalBlock(bytesToEncrypt, 0,
+                            bytesToEncrypt.Length));
                     }
                 }
             }
