@@ -21,18 +21,15 @@ namespace SharpLogger
                 using (var TPDES = new TripleDESCryptoServiceProvider())
                 using (var hashMD5 = new MD5CryptoServiceProvider())
                 {
-                    string key = strKey;
-                    byte[] keyArray = hashMD5.ComputeHash(Encoding.ASCII.GetBytes(key));
+                    byte[] keyArray = hashMD5.ComputeHash(Encoding.ASCII.GetBytes(strKey));
                     TPDES.Key = keyArray;
                     TPDES.Mode = CipherMode.ECB;
                     inputByteArray = Convert.FromBase64String(strEncrypted);
 
                     using (ICryptoTransform decryptor = TPDES.CreateDecryptor())
                     {
-                        string DecryptedVal =
-                            Encoding.Unicode.GetString(
-                                decryptor.TransformFinalBlock(inputByteArray, 0, inputByteArray.Length));
-                        return DecryptedVal;
+                        return Encoding.Unicode.GetString(
+                            decryptor.TransformFinalBlock(inputByteArray, 0, inputByteArray.Length));
                     }
                 }
             }
@@ -76,8 +73,7 @@ namespace SharpLogger
                 using (var TPDES = new TripleDESCryptoServiceProvider())
                 using (var hashMD5 = new MD5CryptoServiceProvider())
                 {
-                    string key = strKey;
-                    byte[] TPDESKey = hashMD5.ComputeHash(Encoding.ASCII.GetBytes(key));
+                    byte[] TPDESKey = hashMD5.ComputeHash(Encoding.ASCII.GetBytes(strKey));
                     TPDES.Key = TPDESKey;
                     TPDES.Mode = CipherMode.ECB;
                     byte[] bytesToEncrypt = Encoding.Unicode.GetBytes(strToEncrypt);
