@@ -35,8 +35,6 @@ namespace HydraWPFPlugins
             bool databaseUnit, string connectionAddress, string portNumber, string unitCaption,
             int hwnd, bool isReadOnly, string parameters)
         {
-            IntPtr p_HmodHandle = (IntPtr)hwnd;
-
             return PluginInstance.OnCreateUnitDialog(projectName, networkAddress, unitAddress,
             databaseUnit, connectionAddress, portNumber, unitCaption, hwnd, isReadOnly, parameters);
 
@@ -84,7 +82,6 @@ namespace HydraWPFPlugins
             bool databaseUnit, string connectionAddress, string portNumber, string unitCaption,
             int hwnd, bool isReadOnly, string parameters)
         {
-            IntPtr p_HmodHandle = (IntPtr)hwnd;
             return PluginInstance.OnCreateUnitDialog(projectName, networkAddress, unitAddress,
                 databaseUnit, connectionAddress, portNumber, unitCaption, hwnd, isReadOnly, parameters);
 
