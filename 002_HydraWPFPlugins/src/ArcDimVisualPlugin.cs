@@ -116,12 +116,12 @@ namespace HydraWPFPlugins
 
             // 当单元所在的网络Application状态有变化时，要求Tabs模块更新数据，
             // 要求立刻刷新，不然控件的ItemsSource更新不及时，导致语言的ElementName绑定时找不到该Items控件
-            var network3 = unit.Network as CBusLogicModel.CBusNetwork;
+            var unitNetwork = unit.Network as CBusLogicModel.CBusNetwork;
             // The refresh handler is attached only when the unit's network is a CBusNetwork.
             RemoveRefreshHandler();
-            _refreshNetwork = network3;
-            if (network3 != null)
-                network3.PropertyChanged += _refreshHandler = (sender, args) =>
+            _refreshNetwork = unitNetwork;
+            if (unitNetwork != null)
+                unitNetwork.PropertyChanged += _refreshHandler = (sender, args) =>
                 {
                     // Only changes to Applications trigger a refresh; every other property change
                     // is ignored.
