@@ -431,10 +431,10 @@ namespace HydraWPFPlugins
                 return;
             }
 
-            var public_VM = selectTabItem.DataContext as IHelpId;
-            if (public_VM != null)
+            var tabVM = selectTabItem.DataContext as IHelpId;
+            if (tabVM != null)
             {
-                (this.Host as ICBusNetworkGlobalDelphiFunctions).ShowDelphiHelp(public_VM.HelpId);
+                (this.Host as ICBusNetworkGlobalDelphiFunctions).ShowDelphiHelp(tabVM.HelpId);
             }
         }
 
