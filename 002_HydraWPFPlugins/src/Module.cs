@@ -102,7 +102,7 @@ namespace HydraWPFPlugins
         }
 
         #endregion
-        #region IHydraSignalLight Members
+        #region IProjectXMLChangeNotifications Members
 
         /// <summary>
         /// Forwarded to the global manager so cached project data is reread after an outside
