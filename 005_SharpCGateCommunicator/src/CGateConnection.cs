@@ -191,12 +191,12 @@ namespace SharpCGateCommunicator
                 // Begin receiving the data from the remote device.
                 if (sslStream != null)
                 {
-                    sslStream.BeginRead(objStateObject.buffer, 0, 16384,
+                    sslStream.BeginRead(objStateObject.buffer, 0, StateObject.bufferSize,
                         ReceiveCallback, objStateObject);
                 }
                 else
                 {
-                    tcpClient.Client.BeginReceive(objStateObject.buffer, 0, 16384, 0,
+                    tcpClient.Client.BeginReceive(objStateObject.buffer, 0, StateObject.bufferSize, 0,
                     ReceiveCallback, objStateObject);
                 }
             }
@@ -253,11 +253,11 @@ namespace SharpCGateCommunicator
                 // Get the rest of the data.
                 if (sslStream != null)
                 {
-                    sslStream.BeginRead(so.buffer, 0, 16384, ReceiveCallback, so);
+                    sslStream.BeginRead(so.buffer, 0, StateObject.bufferSize, ReceiveCallback, so);
                 }
                 else
                 {
-                    tcpClient.Client.BeginReceive(so.buffer, 0, 16384, 0,
+                    tcpClient.Client.BeginReceive(so.buffer, 0, StateObject.bufferSize, 0,
                         ReceiveCallback, so);
                 }
             }
