@@ -196,7 +196,7 @@ namespace SharpCGateCommunicator
                 }
                 else
                 {
-                    tcpClient.Client.BeginReceive(objStateObject.buffer, 0, StateObject.bufferSize, 0,
+                    tcpClient.Client.BeginReceive(objStateObject.buffer, 0, StateObject.bufferSize, SocketFlags.None,
                     ReceiveCallback, objStateObject);
                 }
             }
@@ -257,7 +257,7 @@ namespace SharpCGateCommunicator
                 }
                 else
                 {
-                    tcpClient.Client.BeginReceive(so.buffer, 0, StateObject.bufferSize, 0,
+                    tcpClient.Client.BeginReceive(so.buffer, 0, StateObject.bufferSize, SocketFlags.None,
                         ReceiveCallback, so);
                 }
             }
@@ -491,7 +491,7 @@ namespace SharpCGateCommunicator
                 //non-secure mode
                 try
                 {
-                    tcpClient.Client.BeginSend(byteData, 0, byteData.Length, 0, SendCallback, tcpClient);
+                    tcpClient.Client.BeginSend(byteData, 0, byteData.Length, SocketFlags.None, SendCallback, tcpClient);
                 }
                 catch (Exception e)
                 {
