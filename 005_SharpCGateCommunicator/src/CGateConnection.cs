@@ -1158,14 +1158,14 @@ namespace SharpCGateCommunicator
 
         private string EncodeIcon(Bitmap icon, int width, int height)
         {
-            int lengthToUse = (height < icon.Height) ? height : icon.Height;
-            int heightToUse = (width < icon.Width) ? width : icon.Width;
+            int heightToUse = (height < icon.Height) ? height : icon.Height;
+            int widthToUse = (width < icon.Width) ? width : icon.Width;
 
             int actualWidth = (int)(width / 8);
             byte[] byteArray = new byte[actualWidth * height];
-            for (int y = 0; y < lengthToUse; y++)
+            for (int y = 0; y < heightToUse; y++)
             {
-                for (int x = 0; x < heightToUse; x++)
+                for (int x = 0; x < widthToUse; x++)
                 {
                     // Ignore white pixel
                     if (icon.GetPixel(x, y).ToArgb() != Color.White.ToArgb())
