@@ -1161,7 +1161,7 @@ namespace SharpCGateCommunicator
             int heightToUse = (height < icon.Height) ? height : icon.Height;
             int widthToUse = (width < icon.Width) ? width : icon.Width;
 
-            int actualWidth = (int)(width / 8);
+            int actualWidth = width / 8;
             byte[] byteArray = new byte[actualWidth * height];
             for (int y = 0; y < heightToUse; y++)
             {
