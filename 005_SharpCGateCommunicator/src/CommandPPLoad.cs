@@ -51,9 +51,9 @@ namespace SharpCGateCommunicator
             {
                 // The numbers are assumed to be the last space-separated token. For example, "...
                 // 120-read 30/120" gives curr 30 and tot 120, and reports "25".
-                int dot = oneLineRsp.LastIndexOf(' ');
+                int space = oneLineRsp.LastIndexOf(' ');
                 int slash = oneLineRsp.LastIndexOf('/');
-                string numString1 = oneLineRsp.Substring(dot + 1, slash - dot - 1);
+                string numString1 = oneLineRsp.Substring(space + 1, slash - space - 1);
                 string numString2 = oneLineRsp.Substring(slash + 1, oneLineRsp.Length - slash-1);
                 try
                 {

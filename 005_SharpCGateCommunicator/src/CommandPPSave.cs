@@ -49,9 +49,9 @@ namespace SharpCGateCommunicator
             {
                 // With "... 120-saved 5/20", curr is 5 and tot is 20, so "25" is reported. The
                 // values are not range checked.
-                int dot = oneLineRsp.LastIndexOf(' ');
+                int space = oneLineRsp.LastIndexOf(' ');
                 int slash = oneLineRsp.LastIndexOf('/');
-                string numString1 = oneLineRsp.Substring(dot + 1, slash - dot - 1);
+                string numString1 = oneLineRsp.Substring(space + 1, slash - space - 1);
                 string numString2 = oneLineRsp.Substring(slash + 1, oneLineRsp.Length - slash-1);
                 try
                 {
