@@ -481,12 +481,12 @@ namespace SharpCGateCommunicator
 
         public event Action<object, string> ReceivedMessage;
 
-        public void OnReceivedMessage(string arg2)
+        public void OnReceivedMessage(string message)
         {
             Action<AsynchronousClient, string> handler = this.ReceivedMessage;
             if (handler != null)
             {
-                handler(this, arg2);
+                handler(this, message);
             }
         }
     }
