@@ -318,7 +318,7 @@ namespace SharpCGateCommunicator
 
         private SemaphoreSlim _sem = new SemaphoreSlim(1);
 
-        public void Send(string strMessage, int i = 0)
+        public void Send(string strMessage, int retries = 0)
         {
             TextWriter sw = new StreamWriter("test.txt", true);
             sw.WriteLine(strMessage);
@@ -351,11 +351,11 @@ namespace SharpCGateCommunicator
                 catch (NotSupportedException ex)
                 {
                     MessageBox.Show(ex.Message);
-                    if (i < 3)
+                    if (retries < 3)
                     {
                         Thread.Sleep(1000);
                         StartClient(SecureSocket);
-                        Send(strMessage, ++i);
+                        Send(strMessage, ++retries);
                     }
                     else
                     {
@@ -364,12 +364,12 @@ namespace SharpCGateCommunicator
                 }
                 catch (SocketException)
                 {
-                    if (i < 3)
+                    if (retries < 3)
                     {
 
                         Thread.Sleep(1000);
                         StartClient(SecureSocket);
-                        Send(strMessage, ++i);
+                        Send(strMessage, ++retries);
                     }
                     else
                     {
@@ -379,12 +379,12 @@ namespace SharpCGateCommunicator
 
                 catch (NullReferenceException)
                 {
-                    if (i < 3)
+                    if (retries < 3)
                     {
 
                         Thread.Sleep(1000);
                         StartClient(SecureSocket);
-                        Send(strMessage, ++i);
+                        Send(strMessage, ++retries);
                     }
                     else
                     {
@@ -400,11 +400,11 @@ namespace SharpCGateCommunicator
                 }
                 catch (NotSupportedException)
                 {
-                    if (i < 3)
+                    if (retries < 3)
                     {
                         Thread.Sleep(1000);
                         StartClient(SecureSocket);
-                        Send(strMessage, ++i);
+                        Send(strMessage, ++retries);
                     }
                     else
                     {
@@ -413,11 +413,11 @@ namespace SharpCGateCommunicator
                 }
                 catch (SocketException)
                 {
-                    if (i < 3)
+                    if (retries < 3)
                     {
                         Thread.Sleep(1000);
                         StartClient(SecureSocket);
-                        Send(strMessage, ++i);
+                        Send(strMessage, ++retries);
                     }
                     else
                     {
@@ -427,11 +427,11 @@ namespace SharpCGateCommunicator
 
                 catch (NullReferenceException)
                 {
-                    if (i < 3)
+                    if (retries < 3)
                     {
                         Thread.Sleep(1000);
                         StartClient(SecureSocket);
-                        Send(strMessage, ++i);
+                        Send(strMessage, ++retries);
                     }
                     else
                     {
