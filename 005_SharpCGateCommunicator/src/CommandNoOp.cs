@@ -24,9 +24,7 @@ namespace SharpCGateCommunicator
                 Rsp.Result.Status = ResultStatus.Timeout;
                 return;
             }
-            int RspCode = Rsp.Result.RspCode;
-
-            switch (RspCode)
+            switch (Rsp.Result.RspCode)
             {
                 case -1:
                     Rsp.Result.Status = ResultStatus.InvalidRsp;

@@ -29,9 +29,7 @@ namespace SharpCGateCommunicator
                 return;
             }
 
-            int RspCode = Rsp.Result.RspCode;
-
-            switch (RspCode)
+            switch (Rsp.Result.RspCode)
             {
                 // RspCode -1 marks a reply that carried no usable code; it is reported as invalid,
                 // not as a failure.

@@ -26,9 +26,7 @@ namespace SharpCGateCommunicator
                 return;
             }
 
-            int RspCode = Rsp.Result.RspCode;
-
-            switch (RspCode)
+            switch (Rsp.Result.RspCode)
             {
                 case -1:
                     Rsp.Result.Status = ResultStatus.InvalidRsp;
