@@ -38,7 +38,7 @@ namespace SharpCGateCommunicator
 
             switch (Rsp.Result.RspCode)
             {
-                case -1:
+                case (int)RspCodeEnum.InvalidRsp:
                     Rsp.Result.Status = ResultStatus.InvalidRsp;
                     break;
                 // Success here is 202, not 200; a 200 reply counts as a failure.

@@ -31,7 +31,7 @@ namespace SharpCGateCommunicator
 
             switch (Rsp.Result.RspCode)
             {
-                case -1:
+                case (int)RspCodeEnum.InvalidRsp:
                     Rsp.Result.Status = ResultStatus.InvalidRsp;
                     break;
                 case 346:

@@ -28,10 +28,10 @@ namespace SharpCGateCommunicator
 
             switch (Rsp.Result.RspCode)
             {
-                case -1:
+                case (int)RspCodeEnum.InvalidRsp:
                     Rsp.Result.Status = ResultStatus.InvalidRsp;
                     break;
-                case 200:
+                case (int)RspCodeEnum.OK:
                     Rsp.Result.Status = ResultStatus.Succ;
                     break;
                 default:

@@ -33,10 +33,10 @@ namespace SharpCGateCommunicator
             {
                 // RspCode -1 marks a reply that carried no usable code; it is reported as invalid,
                 // not as a failure.
-                case -1:
+                case (int)RspCodeEnum.InvalidRsp:
                     Rsp.Result.Status = ResultStatus.InvalidRsp;
                     break;
-                case 200:
+                case (int)RspCodeEnum.OK:
                     Rsp.Result.Status = ResultStatus.Succ;
                     break;
                 default:

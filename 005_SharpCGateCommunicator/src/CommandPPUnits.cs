@@ -27,7 +27,7 @@ namespace SharpCGateCommunicator
 
             switch (Rsp.Result.RspCode)
             {
-                case -1:
+                case (int)RspCodeEnum.InvalidRsp:
                     Rsp.Result.Status = ResultStatus.InvalidRsp;
                     break;
                 case 122:

@@ -38,10 +38,10 @@ namespace SharpCGateCommunicator
 
             switch (Rsp.Result.RspCode)
             {
-                case -1:
+                case (int)RspCodeEnum.InvalidRsp:
                     Rsp.Result.Status = ResultStatus.InvalidRsp;
                     break;
-                case 200:
+                case (int)RspCodeEnum.OK:
                     Rsp.Result.Status = ResultStatus.Succ;
                     break;
                 // Every code except -1 and 200 is recorded as a failure with ErrorNo and

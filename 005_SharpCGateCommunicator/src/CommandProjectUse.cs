@@ -28,7 +28,7 @@ namespace SharpCGateCommunicator
 
             switch (Rsp.Result.RspCode)
             {
-                case -1:
+                case (int)RspCodeEnum.InvalidRsp:
                     Rsp.Result.Status = ResultStatus.InvalidRsp;
                     break;
                 case 123:
@@ -38,7 +38,7 @@ namespace SharpCGateCommunicator
                     // empty.
                     MakeResultDict("=");
                     break;
-                case 200:
+                case (int)RspCodeEnum.OK:
                     Rsp.Result.Status = ResultStatus.Succ;
                     break;
 
