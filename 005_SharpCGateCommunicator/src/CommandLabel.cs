@@ -42,10 +42,9 @@ namespace SharpCGateCommunicator
             else
             {
                 //text format: [CmdID]<Appl> LABEL <AppAddr> <Lang> <GrpNum> <ActSel> F<Var> 00 <byte [byte ...]>
-                string Opt = Options;
                 // Options is compared case-sensitively; an unknown value is only logged, and
                 // SendData is left as it was.
-                switch (Opt)
+                switch (Options)
                 {
                     case "text":
                         //text option holds up to 14 characters.
