@@ -246,15 +246,15 @@ namespace SharpCGateCommunicator
 
                     if (state.Sb.Length > 0)
                     {
-                        int flag = 0;
+                        int incompleteLines = 0;
                         Regex rxSplit = new Regex("\r\n");
                         string[] strList = rxSplit.Split(state.Sb.ToString());
                         if (!state.Sb.ToString().EndsWith(Environment.NewLine))
                         {
-                            flag = 1;
+                            incompleteLines = 1;
                         }
 
-                        for (int i = 0; i < strList.Length - flag; i++)
+                        for (int i = 0; i < strList.Length - incompleteLines; i++)
                         {
                             if (strList[i].Length > 0)
                             {
@@ -263,7 +263,7 @@ namespace SharpCGateCommunicator
                         }
 
                         state.Sb.Clear();
-                        if (flag > 0)
+                        if (incompleteLines > 0)
                         {
                             state.Sb.Append(strList[strList.Length - 1]);
                         }
