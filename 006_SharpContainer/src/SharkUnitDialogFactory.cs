@@ -798,15 +798,15 @@ namespace SharpContainer
             }
         }
 
-        private void FrmKeyUnitAddLevelDialogRequest(string application, string group, string level, out string newApp)
+        private void FrmKeyUnitAddLevelDialogRequest(string application, string group, string level, out string newLevel)
         {
-            newApp = null;
+            newLevel = null;
 
             if (AddSharpLevelEvent != null)
             {
                 try
                 {
-                    AddSharpLevelEvent(application, group, level, out newApp);
+                    AddSharpLevelEvent(application, group, level, out newLevel);
                 }
                 catch (Exception e)
                 {
@@ -892,13 +892,13 @@ namespace SharpContainer
             }
         }
 
-        private void FrmKeyUnitEditGroupDialogRequest(string strMessage, string str2)
+        private void FrmKeyUnitEditGroupDialogRequest(string application, string group)
         {
             if (EditSharpGroupEvent != null)
             {
                 try
                 {
-                    EditSharpGroupEvent(strMessage, str2);
+                    EditSharpGroupEvent(application, group);
                 }
                 catch (Exception e)
                 {
@@ -908,13 +908,13 @@ namespace SharpContainer
             }
         }
 
-        private void FrmKeyUnitEditLevelDialogRequest(string strMessage, string str2, string str3)
+        private void FrmKeyUnitEditLevelDialogRequest(string application, string group, string level)
         {
             if (EditSharpLevelEvent != null)
             {
                 try
                 {
-                    EditSharpLevelEvent(strMessage, str2, str3);
+                    EditSharpLevelEvent(application, group, level);
                 }
                 catch (Exception e)
                 {
