@@ -269,10 +269,10 @@ namespace SharpContainer
             newcbNetwork.showHelp += FrmKeyUnitShowHelpRequest;
 
 
-            var toolkit = new LabelsMain(newcbNetwork, true);
+            var labelEditor = new LabelsMain(newcbNetwork, true);
     
-            toolkit.ShowDialog();
-            toolkit.Dispose();
+            labelEditor.ShowDialog();
+            labelEditor.Dispose();
 
             Cursor.Current = Cursors.Default;
 
@@ -311,12 +311,12 @@ namespace SharpContainer
             newcbNetwork.showHelp += FrmKeyUnitShowHelpRequest;
             
 
-            var toolkit = new LabelsMain(newcbNetwork, true);
+            var labelEditor = new LabelsMain(newcbNetwork, true);
             // appAddress and groupAddress must be decimal integers, or Convert.ToInt32 throws. The
             // -1 level value opens the editor without a level.
-            toolkit.ShowWindow(null, Convert.ToInt32(appAddress), Convert.ToInt32(groupAddress), 1, false, -1, false);
-            toolkit.Close();
-            toolkit.Dispose();
+            labelEditor.ShowWindow(null, Convert.ToInt32(appAddress), Convert.ToInt32(groupAddress), 1, false, -1, false);
+            labelEditor.Close();
+            labelEditor.Dispose();
 
             Cursor.Current = Cursors.Default;
 
@@ -353,10 +353,10 @@ namespace SharpContainer
             newcbNetwork.dynamicLabelDialogWithoutTextRequest += FrmKeyUnitDynamiclabelDialogWithoutTextRequest;
             newcbNetwork.showHelp += FrmKeyUnitShowHelpRequest;
 
-            var toolkit = new LabelsMain(newcbNetwork, true);
-            toolkit.ShowWindow(null, Convert.ToInt32(appAddress), Convert.ToInt32(groupAddress), 1, false, Convert.ToInt32(levelAddr), false);
-            toolkit.Close();
-            toolkit.Dispose();
+            var labelEditor = new LabelsMain(newcbNetwork, true);
+            labelEditor.ShowWindow(null, Convert.ToInt32(appAddress), Convert.ToInt32(groupAddress), 1, false, Convert.ToInt32(levelAddr), false);
+            labelEditor.Close();
+            labelEditor.Dispose();
 
             Cursor.Current = Cursors.Default;
 
