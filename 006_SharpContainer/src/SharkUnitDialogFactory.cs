@@ -565,11 +565,11 @@ namespace SharpContainer
         public void TransferUnit(String projectName, String networkAddress, String unitAddress, bool databaseUnit, string connectionAddress, string portNumber)
         {
             // Progress is shown as two phases that share one bar. Load progress is scaled by
-            // currenPart, then save progress is scaled by nextPart and offset by startValue.
+            // currentPart, then save progress is scaled by nextPart and offset by startValue.
             // Example for a database unit: load at 100 shows 15, save at 50 shows 50*0.85+15 = 57.
             // For a non-database unit, load at 100 shows 85 and save at 100 shows 100.
             var startValue = databaseUnit ? 15 : 85; //start from 15% for initial labels, 85% for initial DLTs
-            var currenPart = databaseUnit ? .15F : .85F;  //currently 15% for initial labels, 85% for initial DLTs
+            var currentPart = databaseUnit ? .15F : .85F;  //currently 15% for initial labels, 85% for initial DLTs
             var nextPart = databaseUnit ? .85F : .15F; //next 85% for saving labels, 15% for saving DLTs (for further saving)
             var lastVal = 0;
 
@@ -605,9 +605,9 @@ namespace SharpContainer
                 Thread.Sleep(100);
                 // lastVal only ever grows, so the bar never moves backwards, even when the
                 // progress counter is reset to 0 for the save phase.
-                if (lastVal < (int)(unitForTransfer.LoadSaveProgress.Progress * currenPart))
+                if (lastVal < (int)(unitForTransfer.LoadSaveProgress.Progress * currentPart))
                 {
-                    lastVal = (int)(unitForTransfer.LoadSaveProgress.Progress * currenPart);
+                    lastVal = (int)(unitForTransfer.LoadSaveProgress.Progress * currentPart);
                 }
                 // ShowTransferProgress and CloseTransferProgress are raised without a null check.
                 // They must have a subscriber before TransferUnit is called, or it throws.
@@ -637,8 +637,8 @@ namespace SharpContainer
                     {
                         lastVal = (int)(unitForTransfer.LoadSaveProgress.Progress * nextPart) + startValue;
                     }
-                    var tt = isSavingUnit ? "Saving DLT Labels" : string.Empty;
-                    ShowTransferProgress(lastVal.ToString(CultureInfo.InvariantCulture), tt);
+                    var message = isSavingUnit ? "Saving DLT Labels" : string.Empty;
+                    ShowTransferProgress(lastVal.ToString(CultureInfo.InvariantCulture), message);
                     Application.DoEvents();
                 }
 
