@@ -944,7 +944,7 @@ namespace SharpContainer
         /// This always acts on the first registered form, whichever form raised the event. Nothing
         /// here runs unless the host has subscribed to FormUnitLoadedReady.
         /// </summary>
-        private void frmKeyUnit_unitLoadReady(IntPtr intPtr)
+        private void frmKeyUnit_unitLoadReady(IntPtr unitFormHandle)
         {
             if (FormUnitLoadedReady != null)
             {
@@ -961,7 +961,7 @@ namespace SharpContainer
                         catch { }
                         // -100 is passed to the host in place of a window handle to signal that
                         // the form was disposed during loading.
-                        intPtr = (IntPtr)(-100);
+                        unitFormHandle = (IntPtr)(-100);
                     }
                     else
                     {
@@ -981,7 +981,7 @@ namespace SharpContainer
 
                         unitForm.ResumeDrawing();
                     }
-                    FormUnitLoadedReady(intPtr);
+                    FormUnitLoadedReady(unitFormHandle);
                 }
                 catch (Exception e)
                 {
