@@ -476,7 +476,7 @@ namespace SharpContainer
 
                 frmKeyUnit.FormClosed += DialogFormClosed;
                 frmKeyUnit.saveUnitDialogRequest += FrmKeyUnitSaveUnitDialogRequest;
-                frmKeyUnit.scanBarCodeDialogRequest += FrmKeyUnitScanBarCodeDialogRequestDialogRequest;
+                frmKeyUnit.scanBarCodeDialogRequest += FrmKeyUnitScanBarCodeDialogRequest;
                 frmKeyUnit.BringToFrontRequest += frmKeyUnit_BringToFrontRequest;
                 frmKeyUnit.ExceptionNotification += frmKeyUnit_ExceptionNotification;
                 
@@ -739,7 +739,7 @@ namespace SharpContainer
         /// Both out values default to empty, so the caller gets empty strings when there is no
         /// subscriber or the host throws.
         /// </summary>
-        private void FrmKeyUnitScanBarCodeDialogRequestDialogRequest(out string barcode, out string serial)
+        private void FrmKeyUnitScanBarCodeDialogRequest(out string barcode, out string serial)
         {
             barcode = String.Empty;
             serial = String.Empty;
@@ -971,7 +971,7 @@ namespace SharpContainer
                         SetParent(unitForm.Handle, DelphiHandle);
                         unitForm.FormClosed += DialogFormClosed;
                         unitForm.saveUnitDialogRequest += FrmKeyUnitSaveUnitDialogRequest;
-                        unitForm.scanBarCodeDialogRequest += FrmKeyUnitScanBarCodeDialogRequestDialogRequest;
+                        unitForm.scanBarCodeDialogRequest += FrmKeyUnitScanBarCodeDialogRequest;
                         unitForm.BringToFrontRequest += frmKeyUnit_BringToFrontRequest;
                         unitForm.ExceptionNotification += frmKeyUnit_ExceptionNotification;
 
