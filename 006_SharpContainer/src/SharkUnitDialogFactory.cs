@@ -184,8 +184,7 @@ namespace SharpContainer
         {
             // The match is on the exact window caption, so any change to the title breaks the
             // lookup and IntPtr.Zero is returned.
-            var hwnd = FindWindow(null, "C-Bus Toolkit Version 1.12.4");
-            return hwnd;
+            return FindWindow(null, "C-Bus Toolkit Version 1.12.4");
         }
 
         [DllImport("user32.dll", SetLastError = true)]
@@ -1157,9 +1156,9 @@ namespace SharpContainer
 
                     // If the parameter lookup returns null, the Split call throws. The catch below
                     // then reports a failed save and skips the save.
-                    if (ver.Count() > 0 && !int.TryParse(ver[0].ToString(), out major)) { major = 99; }
-                    if (ver.Count() > 1 && !int.TryParse(ver[1].ToString(), out minor)) { minor = 99; }
-                    if (ver.Count() > 2 && !int.TryParse(ver[2].ToString(), out sub)) { sub = 99; }
+                    if (ver.Count() > 0 && !int.TryParse(ver[0], out major)) { major = 99; }
+                    if (ver.Count() > 1 && !int.TryParse(ver[1], out minor)) { minor = 99; }
+                    if (ver.Count() > 2 && !int.TryParse(ver[2], out sub)) { sub = 99; }
 
                     //check to see if there are major issues with this fw build
                     if (major != 99 && minor != 99 && sub != 99) //have to have a valid fw version to do this check...
