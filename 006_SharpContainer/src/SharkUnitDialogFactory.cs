@@ -424,7 +424,7 @@ namespace SharpContainer
 
                 //The dialog was definitely created, but we still need to call it in order to get it to realise the dialog crashed...
                 DialogFormClosed(null, null);
-                return (IntPtr)0;
+                return IntPtr.Zero;
             }
         }
 
