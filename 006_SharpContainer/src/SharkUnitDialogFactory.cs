@@ -170,7 +170,7 @@ namespace SharpContainer
         public static extern int GetWindowLong(IntPtr hWnd, int nIndex);
 
         [DllImport("Kernel32")]
-        public static extern int LoadLibrary(String funcname);
+        public static extern int LoadLibrary(String lpLibFileName);
 
         [DllImport("user32.dll")]
         public static extern int SetWindowLong(IntPtr hWnd, int nIndex, int dwNewLong);
