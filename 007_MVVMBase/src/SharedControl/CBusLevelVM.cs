@@ -71,11 +71,11 @@ namespace MVVMBase.SharedControl
 
 		private void OnAddRequest()
 		{
-			if ((object)CurrentCBusApplication == null || (object)CurrentCBusGroup == null || (object)DelphiInterface == null) return;
+			if (CurrentCBusApplication == null || CurrentCBusGroup == null || DelphiInterface == null) return;
 			string levelAddress = null;
 			// The host dialog hands back the new level's address, which is then selected; if the
 			// dialog gives none, Select receives null.
-			DelphiInterface.AddCBusLeveLWithGUI(((System.IntPtr) MainWinHnd).ToInt32(), CurrentCBusApplication.Network.ProjectName, CurrentCBusApplication.Network.Address, CurrentCBusApplication.Address, CurrentCBusGroup.Address, out levelAddress);
+			DelphiInterface.AddCBusLeveLWithGUI(MainWinHnd.ToInt32(), CurrentCBusApplication.Network.ProjectName, CurrentCBusApplication.Network.Address, CurrentCBusApplication.Address, CurrentCBusGroup.Address, out levelAddress);
 			Select(levelAddress);
 		}
 
@@ -84,21 +84,21 @@ namespace MVVMBase.SharedControl
 			// Only the selection is checked here, so edit still needs the application and group to
 			// be set.
 			if (DelphiInterface == null || ItemSelected == null) return;
-			DelphiInterface.EditCBusLevelWithGUI(((System.IntPtr) MainWinHnd).ToInt32(), CurrentCBusApplication.Network.ProjectName, CurrentCBusApplication.Network.Address, CurrentCBusApplication.Address, CurrentCBusGroup.Address, ItemSelected.Item.Address);
+			DelphiInterface.EditCBusLevelWithGUI(MainWinHnd.ToInt32(), CurrentCBusApplication.Network.ProjectName, CurrentCBusApplication.Network.Address, CurrentCBusApplication.Address, CurrentCBusGroup.Address, ItemSelected.Item.Address);
 		}
 
 		public override void RefreshDataSource(bool clean = false)
 		{
 			// With no application or no group the data source is null rather than a stale level
 			// list.
-			_dataSource = ((object)_currentCBusApplication == null || (object)_currentCBusGroup == null) ? null : _currentCBusGroup.Levels;
+			_dataSource = (_currentCBusApplication == null || _currentCBusGroup == null) ? null : _currentCBusGroup.Levels;
 			RefreshDataList(clean);
 		}
 
 		protected override void CreateNewCBusObj(int item)
 		{
 			// Groups at the unused address cannot take levels, so creation is skipped.
-			if ((object)CurrentCBusApplication == null || (object)CurrentCBusGroup == null || (object)DelphiInterface == null || (object)CurrentCBusGroup == null || CurrentCBusGroup.AddressAsInt == _unitConst.UnusedAddrInt) return;
+			if (CurrentCBusApplication == null || CurrentCBusGroup == null || DelphiInterface == null || CurrentCBusGroup == null || CurrentCBusGroup.AddressAsInt == _unitConst.UnusedAddrInt) return;
 			bool doNotTimeOut = DelphiInterface.AddCBusLevelNoGUI(CurrentCBusApplication.Network.ProjectName, CurrentCBusApplication.Network.Address, CurrentCBusApplication.Address, CurrentCBusGroup.Address, item.ToString());
 			Stopwatch timer = new Stopwatch();
 			timer.Start();
@@ -115,7 +115,7 @@ namespace MVVMBase.SharedControl
 		{
 			if (e.NewValue == null) return;
 			ComboItem<CBusGroup, string> value = e.NewValue;
-			if (value == null || (object)value.Item == null) return;
+			if (value == null || value.Item == null) return;
 			// The list is disabled for the placeholder group at the unused address but still
 			// follows it.
 			IsEnabled = value.Item.AddressAsInt != _unitConst.UnusedAddrInt;
