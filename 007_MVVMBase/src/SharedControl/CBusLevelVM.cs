@@ -98,7 +98,7 @@ namespace MVVMBase.SharedControl
 		protected override void CreateNewCBusObj(int item)
 		{
 			// Groups at the unused address cannot take levels, so creation is skipped.
-			if (CurrentCBusApplication == null || CurrentCBusGroup == null || DelphiInterface == null || CurrentCBusGroup == null || CurrentCBusGroup.AddressAsInt == _unitConst.UnusedAddrInt) return;
+			if (CurrentCBusApplication == null || CurrentCBusGroup == null || DelphiInterface == null || CurrentCBusGroup.AddressAsInt == _unitConst.UnusedAddrInt) return;
 			bool doNotTimeOut = DelphiInterface.AddCBusLevelNoGUI(CurrentCBusApplication.Network.ProjectName, CurrentCBusApplication.Network.Address, CurrentCBusApplication.Address, CurrentCBusGroup.Address, item.ToString());
 			Stopwatch timer = new Stopwatch();
 			timer.Start();
