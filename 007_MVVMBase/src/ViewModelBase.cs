@@ -101,8 +101,7 @@ namespace MVVMBase
             var memberExpression = expression.Body as MemberExpression;
             if (memberExpression != null)
             {
-                var memberName = memberExpression.Member.Name;
-                return memberName;
+                return memberExpression.Member.Name;
             }
             return null;
         }
