@@ -65,11 +65,8 @@ namespace MVVMBase
             var sb = new System.Text.StringBuilder();
             var tag = "";
             var rsl = new Dictionary<string, string>();
-            char ch;
-            foreach (var t1 in source)
+            foreach (var ch in source)
             {
-                ch = t1;
-
                 if (ch != sep1 && ch != sep2)
                 {
                     sb.Append(ch);
