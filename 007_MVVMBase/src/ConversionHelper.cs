@@ -130,10 +130,10 @@ namespace MVVMBase
         {
             //round( (((<Maximum Lamp RMS Voltage> / <Nominal Lamp RMS Voltage>) x 255): up to the nearest value point in the lamp feedback voltage table
 
-            var temp = (int)Math.Round(255.0 * maxRMSVoltage / nominalRMSVoltage, 0);
+            var feedbackVoltage = (int)Math.Round(255.0 * maxRMSVoltage / nominalRMSVoltage, 0);
             // Example: nominal 240 and max 120 give 255*120/240 = 127.5, which Math.Round takes to
             // the even 128. Key 126 is closer than 131, so 81 is returned.
-            return GetClosestLevel(temp);
+            return GetClosestLevel(feedbackVoltage);
         }
         #endregion
 
