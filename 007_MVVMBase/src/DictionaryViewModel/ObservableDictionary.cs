@@ -234,7 +234,7 @@ namespace MVVMBase.DictionaryViewModel
         /// Adds the specified item.
         /// </summary>
         /// <param name="item">The item.</param>
-        public new void Add(KeyValuePair<T, V> item)
+        public void Add(KeyValuePair<T, V> item)
         {
             // Raises the same notifications as Add(key, value).
             Add(item.Key, item.Value);
