@@ -16,8 +16,8 @@ namespace MVVMBase
 
         /// <summary>
         /// Level and RMS Voltage lookup table
-        /// Item Key : Level
-        /// Item Value : RMS Voltage in Volt
+        /// Item Key : RMS Voltage, scaled to 0 - 255
+        /// Item Value : Level
         /// </summary>
         private static readonly Dictionary<int, int> RMSVoltageLevelLookupTable = new Dictionary<int, int>
             {
@@ -73,12 +73,12 @@ namespace MVVMBase
             KeyValuePair<int, int>? previousItem = null;
             foreach (var item in RMSVoltageLevelLookupTable)
             {
-                var rmsVoltage = item.Value;
-                var previousVoltage = previousItem != null ? previousItem.Value.Value : -1;
+                var itemLevel = item.Value;
+                var previousLevel = previousItem != null ? previousItem.Value.Value : -1;
 
-                if (rmsVoltage >= level)
+                if (itemLevel >= level)
                 {
-                    return previousVoltage == -1 || (rmsVoltage - level) < (level - previousVoltage)
+                    return previousLevel == -1 || (itemLevel - level) < (level - previousLevel)
                             ? item.Key
                             : previousItem.Value.Key;
                 }
